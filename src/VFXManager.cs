@@ -1421,8 +1421,8 @@ public class VFXManager : MonoBehaviour {
 				// the default sweep, 0 a plain axis.
 				e.fillDir = new Vector4(0f, 0f, 2f, 0f);
 			} else {
-				DangerObject.FillAxis axis = e.marker != null ? e.marker.fillAxis : DangerObject.FillAxis.Random;
-				if(axis == DangerObject.FillAxis.Auto) {
+				DangerObject.FillAxis axis = e.marker != null ? e.marker.fillAxis : DangerObject.FillAxis.FromApproach;
+				if(axis == DangerObject.FillAxis.TowardScreenCenter) {
 					if(!e.dirLocked) {
 						// Objects left of the camera centre fill in the +x direction, objects to
 						// the right fill in -x.

@@ -1,0 +1,84 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using StandIn;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Each test starts the stand-in afresh, from an empty scene, with its own saved-data folder and
+/// the example's scenes registered.
+/// </summary>
+public abstract class Play : IDisposable
+{
+    protected readonly string DataPath = Directory.CreateTempSubdirectory("onebtn-test-").FullName;
+
+    protected Play()
+    {
+        Host.Reset(DataPath);
+        Scenes.Register();
+    }
+
+    public void Dispose()
+    {
+        Host.Reset();
+        Directory.Delete(DataPath, true);
+    }
+
+    /// <summary>Loads a scene and runs its first frame.</summary>
+    protected static void Load(string scene)
+    {
+        Host.Load(scene);
+        Host.Frame();
+    }
+
+    protected static PlayerMovement Player => GameManager.instance.getPlayer();
+
+    /// <summary>The first object of that name, active or not.</summary>
+    protected static T Find<T>(string name)
+        => UnityEngine.Object.FindObjectsByType<Transform>(FindObjectsInactive.Include, FindObjectsSortMode.None)
+            .First(t => t.name == name).GetComponent<T>();
+
+    /// <summary>A private field's value, for state that the scripts keep to themselves.</summary>
+    protected static T Get<T>(object target, string field)
+    {
+        for (Type t = target.GetType(); t != null; t = t.BaseType)
+        {
+            FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
+            if (f != null) return (T)f.GetValue(target);
+        }
+        throw new MissingFieldException(target.GetType().Name, field);
+    }
+
+    /// <summary>Runs frames until the condition holds, at most the given game seconds.</summary>
+    protected static bool RunUntil(Func<bool> condition, float seconds = 10f)
+    {
+        for (float t = 0; t < seconds; t += 1f / 60f)
+        {
+            if (condition()) return true;
+            Host.Frame();
+        }
+        return condition();
+    }
+
+    /// <summary>A scene of a camera, a player and its GameManager on a floor from -10 to 200.</summary>
+    protected static void Arena(Action<Transform> content, bool tutorial = false)
+    {
+        Host.Build(() =>
+        {
+            Camera cam = Scenes.MainCamera(new Vector3(0, 2, -10));
+            CamFollowScript follow = cam.gameObject.AddComponent<CamFollowScript>();
+            PlayerMovement player = Scenes.Player(tutorial);
+            player.transform.position = new Vector3(0, 0.5f, 0);
+            follow.followTarget = player.gameObject;
+            Scenes.Add<GameManager>(Scenes.Obj("GameManager"), "player", player, "cam", follow, "isTutorial", tutorial, "respawnPoints", new GameObject[0]);
+            Transform arena = Scenes.Obj("Arena").transform;
+            Scenes.Box("Floor", arena, 95, -0.5f, 210, 1, Scenes.GroundLayer);
+            content(arena);
+        });
+        Host.Frame();
+    }
+}
