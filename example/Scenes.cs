@@ -72,7 +72,7 @@ public static class Scenes
         return go;
     }
 
-    private static Canvas Canvas(string name)
+    internal static Canvas Canvas(string name)
     {
         var go = new GameObject(name, typeof(RectTransform));
         return go.AddComponent<Canvas>();
@@ -97,7 +97,7 @@ public static class Scenes
         return t;
     }
 
-    private static Image Image(string name, Transform parent, float x, float y, float w, float h, bool active = true)
+    internal static Image Image(string name, Transform parent, float x, float y, float w, float h, bool active = true)
     {
         var image = Ui(name, parent, x, y, w, h, active).gameObject.AddComponent<Image>();
         image.sprite = WhiteSprite(name);

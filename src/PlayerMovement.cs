@@ -573,6 +573,11 @@ public class PlayerMovement : MonoBehaviour
 			StopCoroutine(_dashCoroutine);
 		}
 
+		if (_scriptedCoroutine != null)
+		{
+			StopCoroutine(_scriptedCoroutine);
+		}
+
 		// Infinite trail time before disabling keeps the existing trail from being trimmed while
 		// hidden.
 		trail.time = float.PositiveInfinity;

@@ -223,13 +223,14 @@ namespace UnityEngine
 
         private static bool Ready(Coroutine c)
         {
+            if (c.lastStep == frame) return false;
             switch (c.waitingOn)
             {
                 case WaitForSeconds _: return time >= c.resumeAt - 1e-6;
                 case WaitForSecondsRealtime _: return unscaledTime >= c.resumeAt - 1e-6;
                 case WaitForEndOfFrame _: return false;
                 case Coroutine other: return other.done || other.stopped;
-                default: return c.lastStep < frame;
+                default: return true;
             }
         }
 

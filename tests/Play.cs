@@ -64,7 +64,8 @@ public abstract class Play : IDisposable
         return condition();
     }
 
-    /// <summary>A scene of a camera, a player and its GameManager on a floor from -10 to 200.</summary>
+    /// <summary>A scene of a camera, a player and its GameManager on a floor of adjacent boxes from
+    /// -10 to 200.</summary>
     protected static void Arena(Action<Transform> content, bool tutorial = false)
     {
         Host.Build(() =>
@@ -76,7 +77,7 @@ public abstract class Play : IDisposable
             follow.followTarget = player.gameObject;
             Scenes.Add<GameManager>(Scenes.Obj("GameManager"), "player", player, "cam", follow, "isTutorial", tutorial, "respawnPoints", new GameObject[0]);
             Transform arena = Scenes.Obj("Arena").transform;
-            Scenes.Box("Floor", arena, 95, -0.5f, 210, 1, Scenes.GroundLayer);
+            for (int x = -10; x < 200; x += 10) Scenes.Box("Floor", arena, x + 5, -0.5f, 10, 1, Scenes.GroundLayer);
             content(arena);
         });
         Host.Frame();
