@@ -214,7 +214,7 @@ public class GameManager : MonoBehaviour
         return collectiblesThisRun;
     }
 
-    private void OnPlayerPause()
+    public void OnPlayerPause()
     {
         // The tutorial can lock the escape key while TogglePause stays callable from buttons.
         if (lockPause) return;

@@ -33,6 +33,6 @@ public class PauseScript : MonoBehaviour
   /// </summary>
   private void OnPause(InputAction.CallbackContext ctx)
   {
-    GameManager.instance.TogglePause();
+    GameManager.instance.OnPlayerPause();
   }
 }

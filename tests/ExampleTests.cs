@@ -56,5 +56,6 @@ public class ExampleTests : Play
         Assert.Contains("(32.4, 0.5)", After("wait 1", 2));
         Assert.Contains("(54.1, 0.5)", After("wait 3.5", 1));
         Assert.Contains("FinishMenuTitle: Tutorial complete", After("wait 3", 1));
+        Assert.DoesNotContain("timeScale", After("key Escape", 2));
     }
 }
