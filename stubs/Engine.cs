@@ -111,11 +111,30 @@ namespace UnityEngine
             b.order = b.GetType().GetCustomAttribute<DefaultExecutionOrder>()?.order ?? 0;
             int at = behaviours.FindLastIndex(x => x.order <= b.order) + 1;
             behaviours.Insert(at, b);
+            FillSerialized(b);
             Send(b, "Awake");
             if (b.enabledFlag && !b.destroyed && b.gameObject.activeInHierarchy && !b.enableCalled)
             {
                 b.enableCalled = true;
                 Send(b, "OnEnable");
+            }
+        }
+
+        /// <summary>Unity's loading leaves no serialized string, array, list or serializable class null.</summary>
+        private static void FillSerialized(MonoBehaviour b)
+        {
+            for (Type t = b.GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
+            {
+                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (!(f.IsPublic || f.IsDefined(typeof(SerializeField))) || f.IsNotSerialized || f.GetValue(b) != null) continue;
+                    Type ft = f.FieldType;
+                    if (ft == typeof(string)) f.SetValue(b, "");
+                    else if (ft.IsArray) f.SetValue(b, Array.CreateInstance(ft.GetElementType(), 0));
+                    else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(b, Activator.CreateInstance(ft));
+                    else if (ft.IsClass && ft.IsSerializable && !typeof(Delegate).IsAssignableFrom(ft) && !typeof(Object).IsAssignableFrom(ft))
+                        f.SetValue(b, Activator.CreateInstance(ft, true));
+                }
             }
         }
 
