@@ -394,7 +394,7 @@ public static class Scenes
         Button("DropdownButton", screens[3], 0, -100, sample.OnButtonClick);
 
         // Looks and tools.
-        Image banner = Image("Banner", screens[0], 0, 300, 890, 100);
+        Image banner = Image("Banner", screens[0], 0, 330, 445, 100);
         Add<UIScaleHelper>(banner.gameObject, "rectTransform", banner.transform, "heightOffset", 10f);
         Obj("MenuShip", null, -6, -2).AddComponent<MenuPlayerTrail>();
         Fade(canvas);

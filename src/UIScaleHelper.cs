@@ -11,7 +11,7 @@ public class UIScaleHelper : MonoBehaviour
         // Width/height ratio, e.g. 1920x1080 gives 1.78, so a width of 178 gives 100.
         float ratio = (float)Screen.width / (float)Screen.height;
         float newHeight = rectTransform.rect.width / ratio;
-        // The computed height is applied to the Horizontal axis, so the value set is the width.
-        rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, newHeight + heightOffset);
+        // The computed height is applied to the Vertical axis; the width stays as it is.
+        rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, newHeight + heightOffset);
     }
 }
