@@ -66,7 +66,7 @@ public class PlayerTests : Play
         Host.Run(0.05f);
         Assert.Equal(sign, System.Math.Sign(Body.gravityScale));
         Host.Run(2f);
-        Assert.InRange(Body.linearVelocityY, -10f, 10f);
+        Assert.InRange(System.Math.Abs(Body.linearVelocityY), 8f, 9f);
     }
 
     [Fact]
@@ -169,6 +169,27 @@ public class PlayerTests : Play
         Assert.Equal(EPlayerMovementState.JumpDash, Player.getCurrentState());
         Press();
         Assert.Equal(EPlayerMovementState.Scripted, Player.getCurrentState());
+    }
+
+    [Fact]
+    public void APadCanAimAtItsWidgetPointAndEndTheScriptedTimerEarly()
+    {
+        Arena(a =>
+        {
+            GameObject pad = Scenes.Box("JumpPad", a, 4, 0.15f, 1f, 0.3f, Scenes.JumpPadLayer, true);
+            pad.transform.localRotation = Quaternion.Euler(0, 0, -30);
+            Scenes.Add<JumpPad>(pad, "boostStrength", 12f, "playerLoseControlTimer", 1f);
+            GameObject aimed = Scenes.Box("AimedPad", a, 7, 1.7f, 1f, 1f, Scenes.JumpPadLayer, true);
+            aimed.AddComponent<Vector2WidgetComponent>().DirectionVector = new Vector2(10, 0);
+            Scenes.Add<JumpPad>(aimed, "boostStrength", 12f, "overrideJumpAngle", true, "endScriptTimerEarly", true,
+                "overrideEndEarlyState", true, "changePlayerStateOnEarlyEnd", EPlayerMovementState.ZipZap);
+        });
+        Assert.True(RunUntil(() => Player.getCurrentState() == EPlayerMovementState.ZipZap, 2f));
+        Vector2 aim = ((Vector2)new Vector3(17, 1.7f, 0) - (Vector2)Player.transform.position).normalized * 12f;
+        Assert.Equal(aim.x, Body.linearVelocityX, 3);
+        Assert.Equal(aim.y, Body.linearVelocityY, 3);
+        Host.Run(1.2f);
+        Assert.Equal(EPlayerMovementState.ZipZap, Player.getCurrentState());
     }
 
     [Fact]
