@@ -81,25 +81,21 @@ namespace UnityEngine
     {
         internal string state;
         public float length { get; internal set; }
-        public float normalizedTime { get; internal set; }
         public bool IsName(string name) => state == name || state == "Base Layer." + name || "Base Layer." + state == name;
     }
 
     public sealed class Animator : Behaviour
     {
         private string state = "";
-        private float startTime, startNormalized;
 
         /// <summary>Each state lasts one second, as there are no clips.</summary>
         public void Play(string stateName, int layer = -1, float normalizedTime = 0f)
         {
             state = stateName;
-            startTime = Time.time;
-            startNormalized = normalizedTime;
         }
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
-            => new AnimatorStateInfo { state = state, length = 1f, normalizedTime = startNormalized + Time.time - startTime };
+            => new AnimatorStateInfo { state = state, length = 1f };
     }
 }
 

@@ -147,8 +147,6 @@ namespace UnityEngine
             return default;
         }
 
-        public bool CompareTag(string t) => tag == t;
-
         public static GameObject[] FindGameObjectsWithTag(string tag)
             => Engine.objects.Where(g => !g.destroyed && g.activeInHierarchy && g.tag == tag).ToArray();
 
@@ -216,7 +214,6 @@ namespace UnityEngine
         public Transform parent { get => parentTransform; set => SetParent(value, true); }
         public int childCount => children.Count;
         public Transform GetChild(int index) => children[index];
-        public Transform root => parentTransform == null ? this : parentTransform.root;
         public Transform Find(string n) => children.FirstOrDefault(c => c.name == n);
 
         public Vector3 position
@@ -232,7 +229,6 @@ namespace UnityEngine
         }
 
         public Vector3 lossyScale => parentTransform == null ? localScale : Vector3.Scale(parentTransform.lossyScale, localScale);
-        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
 
         public Vector3 TransformPoint(Vector3 p)
         {
@@ -287,8 +283,6 @@ namespace UnityEngine
         public static float unscaledDeltaTime { get; internal set; }
         public static float time => (float)Engine.time;
         public static float unscaledTime => (float)Engine.unscaledTime;
-        public static float realtimeSinceStartup => (float)Engine.unscaledTime;
-        public static int frameCount => Engine.frame;
         public static float fixedDeltaTime { get; set; } = 0.02f;
         private static float scale = 1f;
         public static float timeScale { get => scale; set => scale = Math.Max(0f, value); }
@@ -379,9 +373,7 @@ namespace UnityEngine
         public static string GetString(string key, string defaultValue = "")
             => Values.TryGetValue(key, out string v) && v.StartsWith("s:") ? v[2..] : defaultValue;
         public static void SetString(string key, string value) => Set(key, "s:" + value);
-        public static bool HasKey(string key) => Values.ContainsKey(key);
         public static void DeleteAll() { Values.Clear(); if (File.Exists(FilePath)) File.Delete(FilePath); }
-        public static void Save() { }
         /// <summary>Forgets what was read, as a new start of the player does.</summary>
         internal static void Unload() => values = null;
     }

@@ -36,8 +36,6 @@ namespace UnityEngine.InputSystem
                 return k;
             }
         }
-        public KeyControl spaceKey => this[Key.Space];
-        public KeyControl escapeKey => this[Key.Escape];
     }
 
     public class Mouse : InputDevice
@@ -63,7 +61,6 @@ namespace UnityEngine.InputSystem
         {
             public InputControl control { get; internal set; }
             public InputAction action { get; internal set; }
-            public bool ReadValueAsButton() => true;
         }
 
         internal readonly List<string> bindings = new List<string>();
@@ -194,7 +191,5 @@ namespace UnityEngine.InputSystem.EnhancedTouch
             if (Touchscreen.current == null) Touchscreen.current = new Touchscreen();
             instance = true;
         }
-
-        public static void Disable() => instance = false;
     }
 }

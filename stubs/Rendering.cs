@@ -56,8 +56,6 @@ namespace UnityEngine
 
     public sealed class MaterialPropertyBlock : PropertyValues
     {
-        public bool isEmpty => values.Count == 0;
-        public void Clear() => values.Clear();
     }
 
     public class Material : Object
@@ -102,8 +100,6 @@ namespace UnityEngine
             pixels = new Color[width * height];
         }
         public void SetPixels(Color[] colors) => pixels = (Color[])colors.Clone();
-        public Color[] GetPixels() => (Color[])pixels.Clone();
-        public Color GetPixel(int x, int y) => pixels[y * width + x];
         public void Apply() { }
     }
 
@@ -126,7 +122,6 @@ namespace UnityEngine
         public Material sharedMaterial { get; set; }
         public int sortingOrder { get; set; }
         public int sortingLayerID { get; set; }
-        public bool isVisible => enabled && gameObject.activeInHierarchy;
         public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
 
         /// <summary>Like Unity, the first read gives this renderer its own copy.</summary>
@@ -284,7 +279,6 @@ namespace UnityEngine
             public MinMaxCurve rateOverTime { get; set; } = 10f;
             public MinMaxCurve rateOverDistance { get; set; }
             public void SetBursts(Burst[] value) => bursts = (Burst[])value.Clone();
-            public int burstCount => bursts.Length;
         }
 
         public sealed class ShapeModule
@@ -363,7 +357,6 @@ namespace UnityEngine
         private float playTime, emitDebt;
 
         public bool isPlaying { get; private set; }
-        public float time => playTime;
         public int particleCount => ages.Count;
 
         /// <summary>Starts, or restarts, the system: its bursts go out at once.</summary>

@@ -143,15 +143,22 @@ public class RunTests : Play
         Assert.Equal("Main Menu", Host.Scene);
     }
 
-    [Fact]
-    public void TilesSpawnAheadAndDespawnTwoGenerationsBack()
+    /// <summary>Loads LevelGen in tile-testing mode with the given templates as the scripted tiles.</summary>
+    private static LevelGenManager TileTesting(params int[] scripted)
     {
         Host.Load("LevelGen");
         LevelGenManager levelGen = Object.FindFirstObjectByType<LevelGenManager>();
         List<LevelGenTile> tiles = Get<List<LevelGenTile>>(levelGen, "tilePrefabs");
         Host.Set(levelGen, "tileTestingMode", true);
-        Host.Set(levelGen, "scriptedTestTiles", new List<LevelGenTile> { tiles[0] });
+        Host.Set(levelGen, "scriptedTestTiles", scripted.Select(i => tiles[i]).ToList());
         Host.Frame();
+        return levelGen;
+    }
+
+    [Fact]
+    public void TilesSpawnAheadAndDespawnTwoGenerationsBack()
+    {
+        TileTesting(0);
 
         Assert.True(RunUntil(() => Object.FindFirstObjectByType<LevelGenSpawnConnector>() != null, 2f));
         Assert.True(Player.transform.position.x > 0f);
@@ -194,12 +201,7 @@ public class RunTests : Play
     [Fact]
     public void TileTestingModeSpawnsTheScriptedTilesInOrderAndStartsOver()
     {
-        Host.Load("LevelGen");
-        LevelGenManager levelGen = Object.FindFirstObjectByType<LevelGenManager>();
-        List<LevelGenTile> tiles = Get<List<LevelGenTile>>(levelGen, "tilePrefabs");
-        Host.Set(levelGen, "tileTestingMode", true);
-        Host.Set(levelGen, "scriptedTestTiles", new List<LevelGenTile> { tiles[2], tiles[0] });
-        Host.Frame();
+        LevelGenManager levelGen = TileTesting(2, 0);
         LevelGenSocket socket = Find<LevelGenSocket>("StartEndSocket");
         string[] spawned = Enumerable.Range(0, 3).Select(_ => levelGen.SpawnNextTile(socket)[0].transform.parent.name).ToArray();
         Assert.Equal(new[] { "Pad(Clone)", "Pickups(Clone)", "Pad(Clone)" }, spawned);
