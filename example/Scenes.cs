@@ -237,9 +237,6 @@ public static class Scenes
         Floor(start, -20, TileLength);
         var firstSocket = Obj("StartSocket", start, 0, 0).AddComponent<LevelGenSocket>();
         var endSocket = Obj("StartEndSocket", start, TileLength, 0).AddComponent<LevelGenSocket>();
-        endSocket.DebugLinkedSockets = new List<LevelGenSocket>();
-        endSocket.prefabSockets = new List<LevelGenSocket>();
-        firstSocket.DebugLinkedSockets = new List<LevelGenSocket>();
         firstSocket.prefabSockets = new List<LevelGenSocket> { endSocket };
 
         GameObject templates = Obj("TileTemplates");
@@ -283,8 +280,6 @@ public static class Scenes
     {
         Transform tile = Obj(name, templates).transform;
         var socket = Obj("Socket", tile, TileLength, 0).AddComponent<LevelGenSocket>();
-        socket.DebugLinkedSockets = new List<LevelGenSocket>();
-        socket.prefabSockets = new List<LevelGenSocket>();
         Add<LevelGenSpawnConnector>(Obj("Connector", tile), "levelObjSockets", new List<LevelGenSocket> { socket });
         Floor(tile, 0, TileLength);
         content(tile);
