@@ -71,11 +71,7 @@ public static class Program
         if (target == null) { Console.WriteLine($"no {parts[0]} on screen"); return; }
         if (target.GetComponent<Slider>() is Slider slider) slider.value = Number(value);
         else if (target.GetComponent<TMP_Dropdown>() is TMP_Dropdown dropdown) dropdown.value = int.Parse(value);
-        else if (target.GetComponent<TMP_InputField>() is TMP_InputField field && field.interactable)
-        {
-            field.text = value;
-            field.onValueChanged.Invoke(value);
-        }
+        else if (target.GetComponent<TMP_InputField>() is TMP_InputField field && field.interactable) field.text = value;
         Host.Frame();
     }
 

@@ -11,7 +11,7 @@ public class UsernameSetter : MonoBehaviour
         // otherwise the saved or default name is shown.
         if (NGIOManager.instance.isLoggedIn())
         {
-            text.text = NGIOManager.instance.getUserName();
+            text.SetTextWithoutNotify(NGIOManager.instance.getUserName());
             // A portal name cannot be edited here, so it never overwrites the saved name.
             text.interactable = false;
 

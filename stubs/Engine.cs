@@ -26,7 +26,7 @@ namespace UnityEngine
         internal static double time, unscaledTime, fixedTime;
         internal static int frame;
         internal static bool inFixedStep;
-        private static int deferDepth, wakeCounter;
+        private static int deferDepth;
         private static readonly List<Component> deferred = new List<Component>();
         private static readonly Dictionary<(Type, string), MethodInfo> messages = new Dictionary<(Type, string), MethodInfo>();
 
@@ -107,7 +107,6 @@ namespace UnityEngine
         private static void Wake(MonoBehaviour b)
         {
             b.awakened = true;
-            b.wakeIndex = ++wakeCounter;
             b.order = b.GetType().GetCustomAttribute<DefaultExecutionOrder>()?.order ?? 0;
             int at = behaviours.FindLastIndex(x => x.order <= b.order) + 1;
             behaviours.Insert(at, b);
@@ -149,12 +148,13 @@ namespace UnityEngine
         {
             bool now = go.activeInHierarchy;
             if (now == wasActive || deferDepth > 0) return;
-            Walk(go.transform, now);
+            Walk(go.transform, now, true);
         }
 
-        private static void Walk(Transform t, bool activate)
+        /// <summary>The object whose state changed is walked whatever its own flag; below it, inactive objects are skipped.</summary>
+        private static void Walk(Transform t, bool activate, bool root = false)
         {
-            if (!t.gameObject.activeSelf) return;
+            if (!root && !t.gameObject.activeSelf) return;
             foreach (MonoBehaviour b in t.gameObject.components.OfType<MonoBehaviour>().ToArray())
             {
                 if (b.destroyed) continue;

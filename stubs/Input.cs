@@ -17,7 +17,7 @@ namespace UnityEngine.InputSystem
 
     public class InputDevice : InputControl { }
 
-    public enum Key { None, Space, Enter, Tab, Backspace, Escape, A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z }
+    public enum Key { Space, Escape, P }
 
     public class Keyboard : InputDevice
     {
@@ -31,7 +31,7 @@ namespace UnityEngine.InputSystem
                 if (!keys.TryGetValue(key, out KeyControl k))
                 {
                     string n = key.ToString();
-                    keys[key] = k = new KeyControl { keyCode = key, device = this, path = "<Keyboard>/" + char.ToLowerInvariant(n[0]) + n.Substring(1) };
+                    keys[key] = k = new KeyControl { device = this, path = "<Keyboard>/" + char.ToLowerInvariant(n[0]) + n.Substring(1) };
                 }
                 return k;
             }
@@ -53,14 +53,13 @@ namespace UnityEngine.InputSystem
         public Touchscreen() { primaryTouch = new TouchControl(this); }
     }
 
-    public enum InputActionType { Value, Button, PassThrough }
+    public enum InputActionType { Value, Button }
 
     public class InputAction
     {
         public struct CallbackContext
         {
             public InputControl control { get; internal set; }
-            public InputAction action { get; internal set; }
         }
 
         internal readonly List<string> bindings = new List<string>();
@@ -79,7 +78,7 @@ namespace UnityEngine.InputSystem
             firedFrame = Engine.frame;
             try
             {
-                performed?.Invoke(new CallbackContext { control = control, action = this });
+                performed?.Invoke(new CallbackContext { control = control });
             }
             catch (Exception e)
             {
@@ -159,7 +158,6 @@ namespace UnityEngine.InputSystem.Controls
 
     public class KeyControl : ButtonControl
     {
-        public Key keyCode { get; internal set; }
     }
 
     public class Vector2Control : InputControl

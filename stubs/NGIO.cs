@@ -1,6 +1,6 @@
-// Stand-in for the Newgrounds.io client (NGIO), a sign-in service: no network. Init keeps the app
-// id and options, the connection status is always "ready", and there is no user unless a test's
-// own call sets one; nothing here signs anyone in.
+// Stand-in for the Newgrounds.io client (NGIO), a sign-in service: no network. Init does nothing,
+// the connection status is always "ready", and there is no user unless a test's own call sets
+// one; nothing here signs anyone in.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -12,16 +12,10 @@ public static class NGIO
         public string name;
     }
 
-    public static string appId { get; private set; }
-    public static Dictionary<string, object> options { get; private set; }
     public static User user { get; internal set; }
     public static bool hasUser => user != null;
 
-    public static void Init(string appId, string aesKey, Dictionary<string, object> options)
-    {
-        NGIO.appId = appId;
-        NGIO.options = options;
-    }
+    public static void Init(string appId, string aesKey, Dictionary<string, object> options) { }
 
     public static IEnumerator GetConnectionStatus(Action<string> callback)
     {

@@ -7,7 +7,7 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum RigidbodyType2D { Dynamic, Kinematic, Static }
+    public enum RigidbodyType2D { Dynamic, Static }
 
     public sealed class Rigidbody2D : Component
     {
@@ -74,7 +74,7 @@ namespace UnityEngine
 
     public struct ContactFilter2D
     {
-        public bool useLayerMask, useNormalAngle, useTriggers;
+        public bool useLayerMask, useNormalAngle;
         public LayerMask layerMask;
         public float minNormalAngle, maxNormalAngle;
         public void SetLayerMask(LayerMask mask) { layerMask = mask; useLayerMask = true; }
@@ -93,9 +93,7 @@ namespace UnityEngine
     {
         public Collider2D collider { get; internal set; }
         public Vector2 point { get; internal set; }
-        public Vector2 normal { get; internal set; }
         public float distance { get; internal set; }
-        public static implicit operator bool(RaycastHit2D hit) => hit.collider != null;
     }
 
     public static class Physics2D
@@ -114,8 +112,8 @@ namespace UnityEngine
             {
                 Bounds b = c.bounds;
                 Vector2 min = (Vector2)b.min - size / 2, max = (Vector2)b.max + size / 2;
-                if (Sweep(origin, dir, min, max, out float t, out Vector2 normal) && t <= distance && t < best.distance)
-                    best = new RaycastHit2D { collider = c, distance = t, point = origin + dir * t, normal = normal };
+                if (Sweep(origin, dir, min, max, out float t) && t <= distance && t < best.distance)
+                    best = new RaycastHit2D { collider = c, distance = t, point = origin + dir * t };
             }
             return best.collider == null ? default : best;
         }
@@ -134,10 +132,9 @@ namespace UnityEngine
             return null;
         }
 
-        private static bool Sweep(Vector2 o, Vector2 d, Vector2 min, Vector2 max, out float t, out Vector2 normal)
+        private static bool Sweep(Vector2 o, Vector2 d, Vector2 min, Vector2 max, out float t)
         {
             float tMin = 0f, tMax = float.PositiveInfinity;
-            normal = Vector2.zero;
             for (int axis = 0; axis < 2; axis++)
             {
                 float oa = axis == 0 ? o.x : o.y, da = axis == 0 ? d.x : d.y;
@@ -149,11 +146,7 @@ namespace UnityEngine
                 }
                 float t1 = (lo - oa) / da, t2 = (hi - oa) / da;
                 float near = Math.Min(t1, t2), far = Math.Max(t1, t2);
-                if (near > tMin)
-                {
-                    tMin = near;
-                    normal = axis == 0 ? new Vector2(-Math.Sign(da), 0) : new Vector2(0, -Math.Sign(da));
-                }
+                tMin = Math.Max(tMin, near);
                 tMax = Math.Min(tMax, far);
             }
             t = tMin;
@@ -183,9 +176,8 @@ namespace UnityEngine
                 if (body.bodyType == RigidbodyType2D.Static) continue;
                 Collider2D[] own = colliders.Where(c => c.attachedRigidbody == body && !c.isTrigger).ToArray();
                 Bounds[] before = own.Select(c => c.bounds).ToArray();
-                if (body.bodyType == RigidbodyType2D.Dynamic) body.linearVelocity += Physics2D.gravity * body.gravityScale * dt;
+                body.linearVelocity += Physics2D.gravity * body.gravityScale * dt;
                 body.transform.position += (Vector3)(body.linearVelocity * dt);
-                if (body.bodyType != RigidbodyType2D.Dynamic) continue;
                 for (int i = 0; i < own.Length; i++)
                 {
                     foreach (Collider2D other in colliders)

@@ -10,9 +10,9 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum TextureWrapMode { Repeat, Clamp, Mirror }
-    public enum LineTextureMode { Stretch, Tile }
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
+    public enum TextureWrapMode { Clamp }
+    public enum LineTextureMode { Stretch }
+    public enum RenderMode { ScreenSpaceOverlay }
 
     public class Shader : Object
     {
@@ -43,7 +43,6 @@ namespace UnityEngine
         public float GetFloat(int id) => Get<float>(id);
         public float GetFloat(string name) => GetFloat(Shader.PropertyToID(name));
         public void SetColor(int id, Color v) => values[id] = v;
-        public void SetColor(string name, Color v) => SetColor(Shader.PropertyToID(name), v);
         public Color GetColor(int id) => Get<Color>(id);
         public Color GetColor(string name) => GetColor(Shader.PropertyToID(name));
         public void SetVector(int id, Vector4 v) => values[id] = v;
@@ -72,33 +71,22 @@ namespace UnityEngine
 
         /// <summary>True for the properties set on this material.</summary>
         public bool HasProperty(int id) => props.values.ContainsKey(id);
-        public bool HasProperty(string name) => HasProperty(Shader.PropertyToID(name));
         public void SetFloat(int id, float v) => props.SetFloat(id, v);
         public void SetFloat(string name, float v) => props.SetFloat(name, v);
-        public float GetFloat(int id) => props.GetFloat(id);
         public float GetFloat(string name) => props.GetFloat(name);
-        public void SetColor(string name, Color v) => props.SetColor(name, v);
-        public Color GetColor(string name) => props.GetColor(name);
         public void SetTexture(string name, Texture v) => props.SetTexture(Shader.PropertyToID(name), v);
         public Texture mainTexture { get => props.GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
     }
 
     public class Texture : Object
     {
-        public int width { get; protected set; }
-        public int height { get; protected set; }
         public TextureWrapMode wrapMode { get; set; }
     }
 
     public sealed class Texture2D : Texture
     {
         private Color[] pixels;
-        public Texture2D(int width, int height)
-        {
-            this.width = width;
-            this.height = height;
-            pixels = new Color[width * height];
-        }
+        public Texture2D(int width, int height) { pixels = new Color[width * height]; }
         public void SetPixels(Color[] colors) => pixels = (Color[])colors.Clone();
         public void Apply() { }
     }
@@ -107,11 +95,10 @@ namespace UnityEngine
     {
         public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
-        public Vector2 pivot { get; private set; }
         public float pixelsPerUnit { get; private set; }
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f)
-            => new Sprite { texture = texture, rect = rect, pivot = pivot, pixelsPerUnit = pixelsPerUnit };
+            => new Sprite { texture = texture, rect = rect, pixelsPerUnit = pixelsPerUnit };
     }
 
     public class Renderer : Component
@@ -122,7 +109,6 @@ namespace UnityEngine
         public Material sharedMaterial { get; set; }
         public int sortingOrder { get; set; }
         public int sortingLayerID { get; set; }
-        public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
 
         /// <summary>Like Unity, the first read gives this renderer its own copy.</summary>
         public Material material
@@ -148,7 +134,7 @@ namespace UnityEngine
         public bool flipY { get; set; }
 
         /// <summary>The sprite's size in units times the scale, around the position.</summary>
-        public override Bounds bounds
+        public Bounds bounds
         {
             get
             {
@@ -174,14 +160,12 @@ namespace UnityEngine
         private Vector3[] positions = new Vector3[0];
         public int positionCount { get => positions.Length; set => Array.Resize(ref positions, value); }
         public void SetPositions(Vector3[] p) { for (int i = 0; i < Math.Min(p.Length, positions.Length); i++) positions[i] = p[i]; }
-        public void SetPosition(int index, Vector3 p) => positions[index] = p;
         public Vector3 GetPosition(int index) => positions[index];
     }
 
     public sealed class Camera : Behaviour
     {
         public float orthographicSize { get; set; } = 5f;
-        public bool orthographic { get; set; } = true;
         public Color backgroundColor { get; set; }
         public float aspect => (float)Screen.width / Screen.height;
 
@@ -209,12 +193,12 @@ namespace UnityEngine
         }
     }
 
-    public enum ParticleSystemSimulationSpace { Local, World, Custom }
-    public enum ParticleSystemScalingMode { Hierarchy, Local, Shape }
-    public enum ParticleSystemShapeType { Sphere, Hemisphere, Cone, Box, Circle = 10, Edge = 12 }
-    public enum ParticleSystemRenderMode { Billboard, Stretch, HorizontalBillboard, VerticalBillboard, Mesh }
-    public enum ParticleSystemNoiseQuality { Low, Medium, High }
-    public enum ParticleSystemTrailMode { PerParticle, Ribbon }
+    public enum ParticleSystemSimulationSpace { Local, World }
+    public enum ParticleSystemScalingMode { Hierarchy }
+    public enum ParticleSystemShapeType { Cone, Box, Circle }
+    public enum ParticleSystemRenderMode { Billboard, Stretch }
+    public enum ParticleSystemNoiseQuality { Medium }
+    public enum ParticleSystemTrailMode { PerParticle }
 
     public sealed class ParticleSystemRenderer : Renderer
     {
@@ -232,7 +216,6 @@ namespace UnityEngine
         {
             public float constantMin, constantMax, curveMultiplier;
             public AnimationCurve curve;
-            public float constant { get => constantMax; set => constantMin = constantMax = value; }
             public MinMaxCurve(float constant) : this(constant, constant) { }
             public MinMaxCurve(float min, float max) { constantMin = min; constantMax = max; curveMultiplier = 1; curve = null; }
             public MinMaxCurve(float multiplier, AnimationCurve curve) { constantMin = constantMax = curveMultiplier = multiplier; this.curve = curve; }
@@ -283,7 +266,6 @@ namespace UnityEngine
 
         public sealed class ShapeModule
         {
-            public bool enabled { get; set; } = true;
             public ParticleSystemShapeType shapeType { get; set; } = ParticleSystemShapeType.Cone;
             public float radius { get; set; } = 1f;
             public float radiusThickness { get; set; } = 1f;
@@ -456,9 +438,8 @@ namespace UnityEngine.Rendering
     public class VolumeParameter<T>
     {
         public T value { get; set; }
-        public bool overrideState { get; set; }
         public VolumeParameter(T value) { this.value = value; }
-        public void Override(T x) { overrideState = true; value = x; }
+        public void Override(T x) => value = x;
     }
 
     public sealed class ClampedFloatParameter : VolumeParameter<float> { public ClampedFloatParameter(float value) : base(value) { } }
@@ -485,7 +466,6 @@ namespace UnityEngine.Rendering
     public sealed class Volume : MonoBehaviour
     {
         public VolumeProfile profile;
-        public bool isGlobal = true;
     }
 }
 

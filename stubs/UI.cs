@@ -16,7 +16,6 @@ namespace UnityEngine.Events
     {
         private readonly List<UnityAction> calls = new List<UnityAction>();
         public void AddListener(UnityAction call) => calls.Add(call);
-        public void RemoveListener(UnityAction call) => calls.Remove(call);
         public void Invoke() { foreach (UnityAction c in calls.ToArray()) c(); }
     }
 
@@ -172,7 +171,6 @@ namespace UnityEngine.EventSystems
         public GameObject gameObject { get; set; }
         public int sortingOrder;
         public int depth;
-        public float distance;
     }
 
     public static class ExecuteEvents
@@ -266,7 +264,6 @@ namespace UnityEngine.UI
         public Color color { get; set; } = Color.white;
         public bool raycastTarget { get; set; } = true;
         public virtual Material material { get; set; }
-        public Canvas canvas => GetComponentInParent<Canvas>();
     }
 
     public class Image : Graphic
@@ -335,8 +332,16 @@ namespace TMPro
 
     public class TMP_InputField : UnityEngine.UI.Selectable
     {
-        /// <summary>Set from code, the text tells no one; typing goes through onValueChanged too.</summary>
-        public string text { get; set; } = "";
+        private string current = "";
         public UnityEngine.Events.UnityEvent<string> onValueChanged { get; } = new UnityEngine.Events.UnityEvent<string>();
+
+        /// <summary>A change of text tells the listeners, from code as from typing.</summary>
+        public string text
+        {
+            get => current;
+            set { if (current != value) { current = value; onValueChanged.Invoke(value); } }
+        }
+
+        public void SetTextWithoutNotify(string value) => current = value;
     }
 }

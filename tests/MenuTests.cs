@@ -219,7 +219,7 @@ public class MenuTests : Play
         Show("Profile");
         TMP_InputField field = Find<TMP_InputField>("UsernameField");
         Assert.Equal("Space Cadet", field.text);
-        field.onValueChanged.Invoke("Ace");
+        field.text = "Ace";
         Assert.Equal("Ace", PlayerPrefs.GetString("Username"));
     }
 

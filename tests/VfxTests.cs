@@ -235,7 +235,7 @@ public class VfxTests : Play
     }
 
     [Fact]
-    public void LeavingTheDangerSetRestoresTheOriginalMaterial()
+    public void LeavingTheDangerSetRestoresTheOriginalMaterialAndReturningRevealsAfresh()
     {
         Load("LevelGen");
         var original = new Material(Shader.Find("Sprites/Default"));
@@ -252,10 +252,16 @@ public class VfxTests : Play
         Assert.NotSame(original, marked.GetComponent<SpriteRenderer>().sharedMaterial);
         Assert.NotSame(original, tagged.GetComponent<SpriteRenderer>().sharedMaterial);
 
-        marked.enabled = false;
+        Host.Run(1f);
+        marked.gameObject.SetActive(false);
         Vfx.Unregister(tagged);
         Assert.Same(original, marked.GetComponent<SpriteRenderer>().sharedMaterial);
         Assert.Same(original, tagged.GetComponent<SpriteRenderer>().sharedMaterial);
+
+        marked.gameObject.SetActive(true);
+        Host.Frame();
+        Assert.NotSame(original, marked.GetComponent<SpriteRenderer>().sharedMaterial);
+        Assert.True(Block(marked.gameObject).GetFloat("_RevealAlpha") < 0.1f);
     }
 
     [Fact]
