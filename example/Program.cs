@@ -51,14 +51,19 @@ public static class Program
 
     private static float Number(string s) => float.Parse(s, CultureInfo.InvariantCulture);
 
-    /// <summary>A pointer event on the named object, as the event system gives it: a click also selects.</summary>
-    private static void Pointer<T>(string name, ExecuteEvents.EventFunction<T> handler, bool select) where T : IEventSystemHandler
+    /// <summary>A pointer event on the named object, as the event system gives it: a click selects
+    /// it and goes to its nearest handler; enter and exit go to it and to each of its ancestors.</summary>
+    internal static void Pointer<T>(string name, ExecuteEvents.EventFunction<T> handler, bool click) where T : IEventSystemHandler
     {
         GameObject target = GameObject.Find(name);
         if (target == null) { Console.WriteLine($"no {name} on screen"); return; }
         var data = new PointerEventData(EventSystem.current);
-        if (select) EventSystem.current?.SetSelectedGameObject(target);
-        ExecuteEvents.ExecuteHierarchy(target, data, handler);
+        if (click)
+        {
+            EventSystem.current?.SetSelectedGameObject(target);
+            ExecuteEvents.ExecuteHierarchy(target, data, handler);
+        }
+        else for (Transform t = target.transform; t != null; t = t.parent) ExecuteEvents.Execute(t.gameObject, data, handler);
         Host.Frame();
     }
 
@@ -83,6 +88,8 @@ public static class Program
             PlayerMovement player = GameManager.instance.getPlayer();
             Vector3 p = player.transform.position;
             Console.WriteLine($"  player: {player.getCurrentState()} at ({p.x:F1}, {p.y:F1})");
+            Camera cam = GameManager.instance.getCam().GetComponent<Camera>();
+            Console.WriteLine($"  camera: ({cam.transform.position.x:F1}, {cam.transform.position.y:F1}) size {cam.orthographicSize:F1}");
         }
         foreach (TextMeshProUGUI text in GameObject.FindObjectsByType<TextMeshProUGUI>(FindObjectsSortMode.None).Where(t => t.text != ""))
             Console.WriteLine($"  {text.name}: {text.text.Replace("\n", " | ")}");

@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using StandIn;
 using TMPro;
 using UnityEngine;
@@ -19,8 +20,12 @@ public static class Scenes
     public const int GroundLayer = 6, JumpPadLayer = 7, DangerLayer = 8;
     public const float TileLength = 20f;
 
+    /// <summary>The project's one mixer asset, shared by the settings and the level music.</summary>
+    private static AudioMixer mixer;
+
     public static void Register()
     {
+        mixer = new AudioMixer();
         Host.Register("Main Menu", MainMenu);
         Host.Register("LevelGen", () => Run(false));
         Host.Register("Tutorial", () => Run(true));
@@ -128,8 +133,9 @@ public static class Scenes
         return Add<FadeToBlackScript>(image.gameObject, "fadeImage", image, "autoFadeIn", true);
     }
 
-    /// <summary>A menu of IngamePauseMenu's shape: an animated panel and background, hidden.</summary>
-    private static IngamePauseMenu Menu(string name, Canvas canvas, bool dontShowOnPause, string title)
+    /// <summary>A menu of IngamePauseMenu's shape: an animated panel and background, hidden; its
+    /// button closes it, or goes to the Main Menu when toMainMenu is given.</summary>
+    private static IngamePauseMenu Menu(string name, Canvas canvas, bool dontShowOnPause, string title, UnityAction toMainMenu = null)
     {
         RectTransform panel = Ui(name + "Panel", canvas.transform, 0, 0, 800, 600, false);
         RectTransform background = Ui(name + "BG", canvas.transform, 0, 0, 1920, 1080, false);
@@ -139,7 +145,8 @@ public static class Scenes
             "userName", Text(name + "Name", panel, 0, 150), "textStats", Text(name + "Stats", panel, 0, 50),
             "updateText", !dontShowOnPause, "dontShowOnPause", dontShowOnPause,
             "foregroundAnim", panel.gameObject.AddComponent<Animator>(), "backgroundAnim", background.gameObject.AddComponent<Animator>());
-        Button(name + "CloseButton", panel, 0, -200, menu.CloseMenu);
+        if (toMainMenu == null) Button(name + "CloseButton", panel, 0, -200, menu.CloseMenu);
+        else Button(name + "MainMenuButton", panel, 0, -200, toMainMenu);
         return menu;
     }
 
@@ -159,6 +166,7 @@ public static class Scenes
         GameObject[] respawns = tutorial ? new[] { 0f, 30f, 50f }.Select(x => Obj("Respawn" + x, null, x, 0.5f)).ToArray() : new GameObject[0];
         Add<GameManager>(Obj("GameManager"), "player", player, "cam", follow, "isTutorial", tutorial, "respawnPoints", respawns);
         Music();
+        Menu("PauseMenu", canvas, false, "Paused");
         if (tutorial) TutorialCourse(canvas);
         else LevelCourse(canvas, cam, player, fader);
     }
@@ -185,7 +193,7 @@ public static class Scenes
         AudioSource intro = Sound(Obj("IntroLoop", go.transform), 4f, true);
         intro.Play();
         Add<AudioDynamicLevel>(go, "introLoop", intro, "transition", Sound(Obj("Transition", go.transform), 2f),
-            "mainLoop", Sound(Obj("MainLoop", go.transform), 8f, true), "musicMixer", new AudioMixer(), "targetHighpass", 10f);
+            "mainLoop", Sound(Obj("MainLoop", go.transform), 8f, true), "musicMixer", mixer, "targetHighpass", 10f);
     }
 
     internal static void Floor(Transform parent, float from, float to)
@@ -207,11 +215,13 @@ public static class Scenes
         go.AddComponent<ObstacleScript>();
     }
 
-    internal static void Pad(Transform parent, float x)
+    /// <summary>A timed pad on the floor that throws the ship up and ahead; fields given override its own.</summary>
+    internal static GameObject Pad(Transform parent, float x, params object[] fields)
     {
         GameObject go = Box("JumpPad", parent, x, 0.15f, 1f, 0.3f, JumpPadLayer, true);
         go.transform.localRotation = Quaternion.Euler(0, 0, -30);
-        Add<JumpPad>(go, "boostStrength", 12f, "playerLoseControlTimer", 0.4f);
+        Add<JumpPad>(go, new object[] { "boostStrength", 12f, "playerLoseControlTimer", 0.4f }.Concat(fields).ToArray());
+        return go;
     }
 
     internal static void Gate(Transform parent, float x, EPlayerMovementState mode)
@@ -231,7 +241,6 @@ public static class Scenes
             "toggleBG", Ui("DeathBG", canvas.transform, 0, 0, 1920, 1080, false).gameObject,
             "scoreText", Text("DeathScore", deathPanel, 0, 200), "textStats", Text("DeathStats", deathPanel, 0, 50), "fader", fader);
         Button("MenuButton", deathPanel, 0, -200, death.returnToMenu);
-        Menu("PauseMenu", canvas, false, "Paused");
 
         Transform start = Obj("Start").transform;
         Floor(start, -20, TileLength);
@@ -252,12 +261,22 @@ public static class Scenes
                 Box("DangerObject", tile, 16, 6.5f, 1, 1, collider: false).AddComponent<DangerObject>();
             }),
             Tile(t, "Pad", 1, EPlayerMovementState.JumpDash, tile => { Pad(tile, 8); Pickup(tile, 14, 4); }),
+            Tile(t, "InputPad", 1, EPlayerMovementState.JumpDash, tile => Pad(tile, 10, "needsInputToTrigger", true).transform.localScale = new Vector3(3f, 0.3f, 1)),
+            Tile(t, "PadChain", 1, EPlayerMovementState.ZipZap, tile =>
+            {
+                Pad(tile, 4, "playerLoseControlTimer", 1f);
+                GameObject aimed = Box("AimedPad", tile, 7, 1.7f, 1f, 1f, JumpPadLayer, true);
+                aimed.AddComponent<Vector2WidgetComponent>().DirectionVector = new Vector2(10, 0);
+                Add<JumpPad>(aimed, "boostStrength", 12f, "overrideJumpAngle", true, "endScriptTimerEarly", true,
+                    "overrideEndEarlyState", true, "changePlayerStateOnEarlyEnd", EPlayerMovementState.ZipZap);
+            }),
+            Tile(t, "Wall", 1, EPlayerMovementState.JumpDash, tile => Box("Block", tile, 12, 0.5f, 2, 1, GroundLayer)),
             Tile(t, "GravityGate", 1, EPlayerMovementState.Gravity, tile => Gate(tile, 10, EPlayerMovementState.Gravity)),
             Tile(t, "ZipZapGate", 2, EPlayerMovementState.ZipZap, tile => Gate(tile, 10, EPlayerMovementState.ZipZap)),
             Tile(t, "CameraZone", 3, EPlayerMovementState.JumpDash, tile =>
             {
                 Add<CamChangeScript>(Box("CameraZone", tile, 4, 3.5f, 0.5f, 7, 0, true), "overrideTargetResetToPlayer", true,
-                    "followX", true, "followY", true, "newXOffset", 4f, "newYOffset", 2f, "newCamSize", 7f);
+                    "followX", true, "followY", false, "newXOffset", 6f, "newYOffset", 3.5f, "newCamSize", 7f);
                 Spike(tile, 14);
             }),
         };
@@ -272,7 +291,19 @@ public static class Scenes
         Add<VFXManager>(vfx, "postVolume", post.GetComponent<Volume>(), "collectibleCounter", (RectTransform)pickups.transform,
             "collectAudioSource", Sound(vfx), "collectClackSfx", AudioClip.Create("Clack", 4410, 1, 44100, false),
             "dangerLayers", (LayerMask)(1 << DangerLayer), "playerSpriteJumpDash", WhiteSprite("JumpDashShip"),
-            "playerSpriteGravity", WhiteSprite("GravityShip"), "playerSpriteZipZap", WhiteSprite("ZipZapShip"));
+            "playerSpriteGravity", WhiteSprite("GravityShip"), "playerSpriteZipZap", WhiteSprite("ZipZapShip"),
+            "trailMatJumpDash", TrailMaterial("JumpDash"), "trailMatGravity", TrailMaterial("Gravity"), "trailMatZipZap", TrailMaterial("ZipZap"));
+        // The background layers keep the script's layout, each given a blank sprite.
+        foreach (VFXManager.BackgroundLayer layer in (VFXManager.BackgroundLayer[])typeof(VFXManager)
+            .GetField("layers", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(vfx.GetComponent<VFXManager>()))
+            layer.sprites = new[] { WhiteSprite(layer.name) };
+    }
+
+    private static Material TrailMaterial(string mode)
+    {
+        var material = new Material(Shader.Find("OneBtn/Trail"));
+        material.name = "Trail" + mode;
+        return material;
     }
 
     /// <summary>A tile template: sockets before the connector, floor, ceiling, then its content.</summary>
@@ -299,7 +330,8 @@ public static class Scenes
         Spike(course, 60);
         Pad(course, 70);
         Gate(course, 80, EPlayerMovementState.Gravity);
-        IngamePauseMenu finish = Menu("FinishMenu", canvas, true, "Tutorial complete");
+        UI_SceneSwitch sceneSwitch = Obj("SceneSwitch", canvas.transform).AddComponent<UI_SceneSwitch>();
+        IngamePauseMenu finish = Menu("FinishMenu", canvas, true, "Tutorial complete", () => sceneSwitch.BtnLoadScene("Main Menu"));
         Add<OnTutorialEnd>(Box("TutorialEnd", course, 95, 3.5f, 0.5f, 7, 0, true), "finishMenu", finish);
     }
 
@@ -364,15 +396,16 @@ public static class Scenes
         }
 
         // Settings: volumes and the graphics preset.
-        SettingsManager settings = Add<SettingsManager>(Obj("SettingsManager"), "audioMixer", new AudioMixer());
-        var sliders = new (string name, UnityAction<float> set, float max)[]
-            { ("MasterSlider", settings.setGeneralVolume, 1), ("MusicSlider", settings.setMusicVolume, 1), ("SFXSlider", settings.setSFXVolume, 1), ("GraphicsSlider", settings.setGraphicsPreset, 5) };
+        SettingsManager settings = Add<SettingsManager>(Obj("SettingsManager"), "audioMixer", mixer);
+        var sliders = new (string name, UnityAction<float> set, float max, float start)[]
+            { ("MasterSlider", settings.setGeneralVolume, 1, 1), ("MusicSlider", settings.setMusicVolume, 1, 1), ("SFXSlider", settings.setSFXVolume, 1, 1), ("GraphicsSlider", settings.setGraphicsPreset, 5, 0) };
         for (int i = 0; i < sliders.Length; i++)
         {
             GameObject go = Ui(sliders[i].name, screens[7], 0, 200 - 100 * i, 400, 40).gameObject;
             Add<SliderSFX>(go, "audioSource", Sound(go, 0.1f));
             Slider slider = go.GetComponent<Slider>();
             slider.maxValue = sliders[i].max;
+            slider.value = sliders[i].start;
             slider.onValueChanged.AddListener(sliders[i].set);
         }
 

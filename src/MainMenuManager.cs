@@ -51,10 +51,12 @@ public class MainMenuManager : MonoBehaviour
         switch (button)
         {
             case MainMenuButtons.Play:
+                newMainMenuManager.lockAllBtns();
                 menuCameraHelper.SwitchCamToIngame();
                 newMainMenuManager.toLevelGen();
                 break;
             case MainMenuButtons.Tutorial:
+                newMainMenuManager.lockAllBtns();
                 menuCameraHelper.SwitchCamToTutorial();
                 newMainMenuManager.toTutorial();
                 break;

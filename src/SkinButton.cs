@@ -29,13 +29,14 @@ public class SkinButton : MonoBehaviour
             nameText.text = skin.skinName;
         }
 
-        // The border is only set here at start; clicking does not update it.
         SetSelected(CharacterSkinManager._.CurrentSkinIndex == skinIndex);
     }
 
     public void OnButtonClicked()
     {
         CharacterSkinManager._.SelectSkin(skinIndex);
+        foreach (SkinButton button in FindObjectsByType<SkinButton>(FindObjectsSortMode.None))
+            button.SetSelected(CharacterSkinManager._.CurrentSkinIndex == button.skinIndex);
     }
 
     public void SetSelected(bool selected)

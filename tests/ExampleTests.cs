@@ -40,22 +40,27 @@ public class ExampleTests : Play
         Assert.Contains("SettingsScreenTitle", After("click SettingsTab"));
         Assert.Contains("ShopScreenTitle", After("click SettingsTab", 1));
         Assert.Contains("MainMenuScreenTitle", After("click ShopTab", 2));
-        Assert.StartsWith("click PlayButton\n[Main Menu]", After("click PlayButton"));
+        Assert.Contains("MainMenuScreenTitle", After("click ShopTab", 3));
         Assert.Contains("[LevelGen]", After("wait 4.2"));
 
-        Assert.Contains("(50.4, 0.7)", After("press"));
-        Assert.Contains("Pickups: 3", screens.First(s => s.Contains("Score: 1")));
-        Assert.Contains("player: Gravity", After("wait 2", 8));
+        Assert.Contains("player: JumpDash at (30.7, 0.7)", After("press"));
+        Assert.Contains("player: ZipZap", After("wait 2.51"));
+        Assert.Contains("player: Gravity", After("wait 19.91"));
         Assert.Contains("timeScale=0.00", After("key Escape"));
         Assert.Contains("PauseMenuStats:", After("key Escape"));
         Assert.DoesNotContain("timeScale", After("wait 2.1"));
-        Assert.Contains("DeathStats: 232 | 90 | 9", After("wait 1.5"));
-        Assert.Contains("Score: 5 | 322", After("wait 0.8"));
+        Assert.Contains("camera: (1632.4, 3.5) size 7.0", After("wait 175"));
+        Assert.Contains("DeathStats: 1711 | 0 | 0", After("wait 12.49"));
+        Assert.Contains("Score: 5 | 1711", After("wait 0.8"));
+        Assert.Contains("player: Scripted", After("press", 5));
+        Assert.Contains("player: Dead at (110.8, 0.5)", After("wait 5"));
 
         Assert.Contains("[Tutorial]", After("wait 1.1"));
-        Assert.Contains("(32.4, 0.5)", After("wait 1", 2));
-        Assert.Contains("(54.1, 0.5)", After("wait 3.5", 1));
+        Assert.Contains("PauseMenuStats:", After("key Escape", 2));
+        Assert.Contains("(33.2, 0.5)", After("wait 1", 3));
+        Assert.Contains("(54.9, 0.5)", After("wait 3.5"));
         Assert.Contains("FinishMenuTitle: Tutorial complete", After("wait 3", 1));
-        Assert.DoesNotContain("timeScale", After("key Escape", 2));
+        Assert.DoesNotContain("timeScale", After("key Escape", 4));
+        Assert.Contains("[Main Menu]", After("click FinishMenuMainMenuButton"));
     }
 }

@@ -61,12 +61,6 @@ public class MenuTests : Play
         Host.Run(0.15f);
         Menu.SwitchToSettingsScreen(false);
         Assert.Equal("MainMenu", Shown);
-
-        Host.Run(0.15f);
-        Menu.lockAllBtns();
-        Menu.SwitchToShopScreen(true);
-        Host.Run(0.15f);
-        Assert.Equal("MainMenu", Shown);
     }
 
     [Fact]
@@ -115,7 +109,9 @@ public class MenuTests : Play
     {
         Load("Main Menu");
         Click("PlayButton");
-        Host.Run(3.9f);
+        Show("Shop");
+        Assert.Equal("MainMenu", Shown);
+        Host.Run(3.7f);
         Assert.Equal("Main Menu", Host.Scene);
         Assert.Equal(8f, Cam.orthographicSize);
         Host.Run(0.2f);
@@ -127,7 +123,9 @@ public class MenuTests : Play
     {
         Load("Main Menu");
         Click("TutorialButton");
-        Host.Run(0.9f);
+        Show("Shop");
+        Assert.Equal("MainMenu", Shown);
+        Host.Run(0.7f);
         Assert.Equal("Main Menu", Host.Scene);
         Assert.True(Cam.transform.position.x < 0f);
         Host.Run(0.2f);
@@ -154,6 +152,10 @@ public class MenuTests : Play
         Assert.Equal(0f, Mixer("MusicVol"), 3);
         Assert.Equal(-80f, Mixer("SFXVol"), 3);
         Assert.Equal(2, QualitySettings.GetQualityLevel());
+
+        Load("LevelGen");
+        Get<AudioMixer>(Object.FindFirstObjectByType<AudioDynamicLevel>(), "musicMixer").GetFloat("MasterVol", out float master);
+        Assert.Equal(-6.0206f, master, 3);
     }
 
     [Fact]
@@ -206,6 +208,7 @@ public class MenuTests : Play
         Assert.Equal("Ember", Find<TextMeshProUGUI>("Skin1Name").text);
         Assert.Equal(new[] { true, false, false }, new[] { 0, 1, 2 }.Select(i => Active("Skin" + i + "Border")));
         Click("Skin1");
+        Assert.Equal(new[] { false, true, false }, new[] { 0, 1, 2 }.Select(i => Active("Skin" + i + "Border")));
 
         Load("Main Menu");
         Show("Shop");

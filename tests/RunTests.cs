@@ -4,6 +4,7 @@ using StandIn;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Audio;
+using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using UnityEngine.UI;
 using Xunit;
@@ -238,7 +239,7 @@ public class RunTests : Play
     [Fact]
     public void ADeathSlowsAndMufflesTheMusicAndRestartRampsItBack()
     {
-        Load("LevelGen");
+        TileTesting(0);
         Host.Run(7f);
         Player.PlayerDied();
         Host.Run(1.5f);
@@ -286,20 +287,30 @@ public class RunTests : Play
     }
 
     [Fact]
-    public void TheFinishMenuOpensOnceAndLocksTheEscapeKey()
+    public void TheFinishMenuOpensOnceLocksTheEscapeKeyAndLeadsToTheMainMenu()
     {
         Load("Tutorial");
+        Key(UnityEngine.InputSystem.Key.Escape);
+        Assert.Equal(0f, Time.timeScale);
+        Assert.True(Find<Transform>("PauseMenuPanel").gameObject.activeSelf);
+        Key(UnityEngine.InputSystem.Key.Escape);
+        Host.Run(2.1f);
         Player.transform.position = new Vector3(93, 0.5f, 0);
         Assert.True(RunUntil(() => Find<Transform>("FinishMenuPanel").gameObject.activeSelf, 1f));
         Key(UnityEngine.InputSystem.Key.Escape);
         Assert.Equal(1f, Time.timeScale);
+        Assert.False(Find<Transform>("PauseMenuPanel").gameObject.activeSelf);
 
         Find<IngamePauseMenu>("FinishMenu").ToggleMenu(false);
         Host.Run(2.1f);
         Player.transform.position = new Vector3(93, 0.5f, 0);
         Host.Run(1f);
         Assert.False(Find<Transform>("FinishMenuPanel").gameObject.activeSelf);
-        GameManager.instance.TogglePause();
-        Assert.Equal(0f, Time.timeScale);
+
+        Load("Tutorial");
+        Player.transform.position = new Vector3(93, 0.5f, 0);
+        Assert.True(RunUntil(() => Find<Transform>("FinishMenuPanel").gameObject.activeSelf, 1f));
+        Program.Pointer("FinishMenuMainMenuButton", ExecuteEvents.pointerClickHandler, true);
+        Assert.Equal("Main Menu", Host.Scene);
     }
 }
