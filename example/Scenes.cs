@@ -280,7 +280,7 @@ public static class Scenes
                 Spike(tile, 14);
             }),
         };
-        Add<LevelGenManager>(Obj("LevelGenManager"), "tilePrefabs", tiles, "scriptedTestTiles", new List<LevelGenTile>()).DebugStartPrefab = firstSocket;
+        Add<LevelGenManager>(Obj("LevelGenManager"), "tilePrefabs", tiles).DebugStartPrefab = firstSocket;
 
         GameObject post = Obj("PostProcess");
         var profile = new VolumeProfile();

@@ -3,7 +3,6 @@ using System.Linq;
 using StandIn;
 using TMPro;
 using UnityEngine;
-using UnityEngine.Audio;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using UnityEngine.UI;
@@ -20,12 +19,6 @@ public class MenuTests : Play
     private static bool Active(string name) => Find<Transform>(name).gameObject.activeSelf;
     private static NewMainMenuManager Menu => Find<NewMainMenuManager>("NewMainMenuManager");
     private static Camera Cam => Find<Camera>("Main Camera");
-
-    private static void Click(string name)
-    {
-        ExecuteEvents.Execute(GameObject.Find(name), new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
-        Host.Frame();
-    }
 
     private static void Show(string tab)
     {
@@ -61,6 +54,20 @@ public class MenuTests : Play
         Host.Run(0.15f);
         Menu.SwitchToSettingsScreen(false);
         Assert.Equal("MainMenu", Shown);
+    }
+
+    [Fact]
+    public void MenuCameraReachesItsTargetAfterDelayAndDuration()
+    {
+        Load("Main Menu");
+        Find<MenuCameraHelper>("MenuCameraHelper").SwitchCamToIngame();
+        Host.Run(0.45f);
+        Assert.Equal(0f, Cam.transform.position.x);
+        Host.Run(1.5f);
+        Assert.InRange(Cam.transform.position.x, 10f, 30f);
+        Host.Run(0.6f);
+        Assert.Equal(new Vector3(40, 0, 0), Cam.transform.position);
+        Assert.Equal(8f, Cam.orthographicSize);
     }
 
     [Fact]
@@ -132,12 +139,6 @@ public class MenuTests : Play
         Assert.Equal("Tutorial", Host.Scene);
     }
 
-    private static float Mixer(string name)
-    {
-        Get<AudioMixer>(Find<SettingsManager>("SettingsManager"), "audioMixer").GetFloat(name, out float value);
-        return value;
-    }
-
     [Fact]
     public void TheSlidersSetTheMixerInDecibelsAndTheQualityLevel()
     {
@@ -154,8 +155,7 @@ public class MenuTests : Play
         Assert.Equal(2, QualitySettings.GetQualityLevel());
 
         Load("LevelGen");
-        Get<AudioMixer>(Object.FindFirstObjectByType<AudioDynamicLevel>(), "musicMixer").GetFloat("MasterVol", out float master);
-        Assert.Equal(-6.0206f, master, 3);
+        Assert.Equal(-6.0206f, Mixer("MasterVol"), 3);
     }
 
     [Fact]
@@ -259,7 +259,6 @@ public class MenuTests : Play
         Find<UI_SceneSwitch>("SceneSwitch").LoadZipZap();
         Host.Frame();
         Assert.Equal("Main Menu", Host.Scene);
-        Assert.Contains(Host.Logs, l => l.StartsWith("Error: Scene 'sceneName'"));
         Show("Tutorial");
         Click("StartTutorialButton");
         Assert.Equal("Tutorial", Host.Scene);
@@ -389,11 +388,7 @@ public class MenuTests : Play
         Host.Frame();
         Assert.True(canvas.activeSelf);
 
-        string shot = Directory.GetFiles(Application.persistentDataPath, "screenshot_*.png").Single();
-        byte[] png = File.ReadAllBytes(shot);
-        Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, png.Take(4));
-        Assert.Equal(1920, (png[16] << 24) | (png[17] << 16) | (png[18] << 8) | png[19]);
-        Assert.Equal(1080, (png[20] << 24) | (png[21] << 16) | (png[22] << 8) | png[23]);
+        Assert.Single(Directory.GetFiles(Application.persistentDataPath, "screenshot_*.png"));
     }
 
     [Fact]

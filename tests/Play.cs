@@ -4,6 +4,9 @@ using System.Linq;
 using System.Reflection;
 using StandIn;
 using UnityEngine;
+using UnityEngine.Audio;
+using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -36,6 +39,25 @@ public abstract class Play : IDisposable
     }
 
     protected static PlayerMovement Player => GameManager.instance.getPlayer();
+
+    /// <summary>Presses a key (the one button unless named) and runs the frame that takes it.</summary>
+    protected static void Press(Key key = Key.Space)
+    {
+        Host.Press(key);
+        Host.Frame();
+    }
+
+    /// <summary>A click on the named object as the example gives it, then a frame.</summary>
+    protected static void Click(string name) => Program.Pointer(name, ExecuteEvents.pointerClickHandler, true);
+
+    /// <summary>An exposed value of the game's mixer, as the level music or else the settings hold it.</summary>
+    protected static float Mixer(string name)
+    {
+        AudioDynamicLevel music = UnityEngine.Object.FindFirstObjectByType<AudioDynamicLevel>();
+        AudioMixer mixer = music != null ? Get<AudioMixer>(music, "musicMixer") : Get<AudioMixer>(UnityEngine.Object.FindFirstObjectByType<SettingsManager>(), "audioMixer");
+        mixer.GetFloat(name, out float value);
+        return value;
+    }
 
     /// <summary>The first object of that name, active or not.</summary>
     protected static T Find<T>(string name)

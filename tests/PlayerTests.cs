@@ -1,6 +1,5 @@
 using StandIn;
 using UnityEngine;
-using UnityEngine.InputSystem;
 using UnityEngine.UI;
 using Xunit;
 
@@ -11,12 +10,6 @@ using Xunit;
 public class PlayerTests : Play
 {
     private static Rigidbody2D Body => Player.GetComponent<Rigidbody2D>();
-
-    private static void Press()
-    {
-        Host.Press(Key.Space);
-        Host.Frame();
-    }
 
     [Fact]
     public void JumpDashJumpsWhenGroundedAndDashesOnceInTheAir()

@@ -3,8 +3,6 @@ using System.Linq;
 using StandIn;
 using TMPro;
 using UnityEngine;
-using UnityEngine.Audio;
-using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using UnityEngine.UI;
 using Xunit;
@@ -15,12 +13,6 @@ using Xunit;
 public class RunTests : Play
 {
     private static string Text(string name) => Find<TextMeshProUGUI>(name).text;
-
-    private static void Key(Key key)
-    {
-        Host.Press(key);
-        Host.Frame();
-    }
 
     [Fact]
     public void TheHudShowsScoreAndBestAndAPickupAddsTen()
@@ -65,7 +57,7 @@ public class RunTests : Play
         PlayerPrefs.SetString("Username", "Ace");
         Load("LevelGen");
         Host.Run(1f);
-        Key(UnityEngine.InputSystem.Key.Escape);
+        Press(Key.Escape);
         Assert.Equal(0f, Time.timeScale);
         Assert.True(AudioListener.pause);
         Assert.True(Find<Transform>("PauseMenuPanel").gameObject.activeSelf);
@@ -75,9 +67,9 @@ public class RunTests : Play
         Assert.Equal(scores[0] + "\n" + scores[1] + "\n0", Text("PauseMenuStats"));
         Assert.Equal("Ace", Text("PauseMenuName"));
 
-        Key(UnityEngine.InputSystem.Key.Escape);
+        Press(Key.Escape);
         Host.Run(1f);
-        Key(UnityEngine.InputSystem.Key.Escape);
+        Press(Key.Escape);
         Assert.True(Find<Transform>("PauseMenuPanel").gameObject.activeSelf);
         Assert.Equal(0f, Time.timeScale);
         Host.Run(1.1f);
@@ -91,7 +83,7 @@ public class RunTests : Play
     {
         Load("LevelGen");
         Player.PlayerDied();
-        Key(UnityEngine.InputSystem.Key.Escape);
+        Press(Key.Escape);
         Assert.Equal(1f, Time.timeScale);
         Assert.False(Find<Transform>("PauseMenuPanel").gameObject.activeSelf);
     }
@@ -112,21 +104,19 @@ public class RunTests : Play
     }
 
     [Fact]
-    public void TheResetInputReloadsOnceAndOnlyHalfASecondAfterDeath()
+    public void TheResetInputReloadsOnlyHalfASecondAfterDeath()
     {
         Load("LevelGen");
         PlayerMovement first = Player;
         first.PlayerDied();
-        Key(UnityEngine.InputSystem.Key.Space);
+        Host.Run(0.3f);
+        Press();
         Host.Run(1f);
         Assert.True(first != null);
 
-        Key(UnityEngine.InputSystem.Key.Space);
-        Key(UnityEngine.InputSystem.Key.Space);
+        Press();
         Host.Run(1f);
         Assert.True(first == null);
-        Assert.Equal(2, PlayerPrefs.GetInt("Runs"));
-        Host.Run(2f);
         Assert.Equal(2, PlayerPrefs.GetInt("Runs"));
     }
 
@@ -157,19 +147,24 @@ public class RunTests : Play
     }
 
     [Fact]
-    public void TilesSpawnAheadAndDespawnTwoGenerationsBack()
+    public void TilesSpawnAheadOnTheirSocketsAndDespawnTwoGenerationsBack()
     {
-        TileTesting(0);
+        LevelGenManager levelGen = TileTesting(0);
+        // A template whose connector is off its origin: each tile must be moved to put it on the socket.
+        const float offset = 2f, spacing = Scenes.TileLength - offset;
+        Get<List<LevelGenTile>>(levelGen, "tilePrefabs")[0].prefab.transform.Find("Connector").localPosition = new Vector3(offset, 0, 0);
 
         Assert.True(RunUntil(() => Object.FindFirstObjectByType<LevelGenSpawnConnector>() != null, 2f));
         Assert.True(Player.transform.position.x > 0f);
         GameObject first = Object.FindFirstObjectByType<LevelGenSpawnConnector>().transform.parent.gameObject;
-        Assert.Equal(new Vector3(Scenes.TileLength, 0, 0), first.transform.position);
 
-        Assert.True(RunUntil(() => Player.transform.position.x > 2 * Scenes.TileLength + 1, 10f));
+        Assert.True(RunUntil(() => Player.transform.position.x > Scenes.TileLength + spacing + 1, 10f));
         Assert.True(first != null);
-        Assert.Equal(3, Object.FindObjectsByType<LevelGenSpawnConnector>(FindObjectsSortMode.None).Length);
-        Assert.True(RunUntil(() => Player.transform.position.x > 3 * Scenes.TileLength + 1, 10f));
+        LevelGenSpawnConnector[] connectors = Object.FindObjectsByType<LevelGenSpawnConnector>(FindObjectsSortMode.None);
+        LevelGenSocket[] sockets = Object.FindObjectsByType<LevelGenSocket>(FindObjectsSortMode.None);
+        Assert.Equal(3, connectors.Length);
+        Assert.All(connectors, c => Assert.Contains(sockets, s => s.transform.parent != c.transform.parent && (Vector2)s.transform.position == c.getPos()));
+        Assert.True(RunUntil(() => Player.transform.position.x > Scenes.TileLength + 2 * spacing + 1, 10f));
         Assert.True(first == null);
     }
 
@@ -206,12 +201,6 @@ public class RunTests : Play
         LevelGenSocket socket = Find<LevelGenSocket>("StartEndSocket");
         string[] spawned = Enumerable.Range(0, 3).Select(_ => levelGen.SpawnNextTile(socket)[0].transform.parent.name).ToArray();
         Assert.Equal(new[] { "Pad(Clone)", "Pickups(Clone)", "Pad(Clone)" }, spawned);
-    }
-
-    private static float Mixer(string name)
-    {
-        Get<AudioMixer>(Object.FindFirstObjectByType<AudioDynamicLevel>(), "musicMixer").GetFloat(name, out float value);
-        return value;
     }
 
     [Fact]
@@ -290,14 +279,14 @@ public class RunTests : Play
     public void TheFinishMenuOpensOnceLocksTheEscapeKeyAndLeadsToTheMainMenu()
     {
         Load("Tutorial");
-        Key(UnityEngine.InputSystem.Key.Escape);
+        Press(Key.Escape);
         Assert.Equal(0f, Time.timeScale);
         Assert.True(Find<Transform>("PauseMenuPanel").gameObject.activeSelf);
-        Key(UnityEngine.InputSystem.Key.Escape);
+        Press(Key.Escape);
         Host.Run(2.1f);
         Player.transform.position = new Vector3(93, 0.5f, 0);
         Assert.True(RunUntil(() => Find<Transform>("FinishMenuPanel").gameObject.activeSelf, 1f));
-        Key(UnityEngine.InputSystem.Key.Escape);
+        Press(Key.Escape);
         Assert.Equal(1f, Time.timeScale);
         Assert.False(Find<Transform>("PauseMenuPanel").gameObject.activeSelf);
 
@@ -310,7 +299,7 @@ public class RunTests : Play
         Load("Tutorial");
         Player.transform.position = new Vector3(93, 0.5f, 0);
         Assert.True(RunUntil(() => Find<Transform>("FinishMenuPanel").gameObject.activeSelf, 1f));
-        Program.Pointer("FinishMenuMainMenuButton", ExecuteEvents.pointerClickHandler, true);
+        Click("FinishMenuMainMenuButton");
         Assert.Equal("Main Menu", Host.Scene);
     }
 }

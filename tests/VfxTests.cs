@@ -121,8 +121,7 @@ public class VfxTests : Play
         Host.Run(1.5f);
         ParticleSystem action = Systems(player, "Action")[0];
         Assert.Equal(0, action.particleCount);
-        Host.Press(Key.Space);
-        Host.Frame();
+        Press();
         Assert.True(action.particleCount >= 30);
         Assert.False(spawns[0].isPlaying);
 
@@ -172,8 +171,7 @@ public class VfxTests : Play
         Assert.True(draft.isPlaying);
         Assert.True(draft.particleCount > 0);
         float drift = draft.velocityOverLifetime.y.constantMax;
-        Host.Press(Key.Space);
-        Host.Frame();
+        Press();
         Assert.Equal(10, chevrons.particleCount);
         Assert.Equal(-drift, draft.velocityOverLifetime.y.constantMax);
     }
