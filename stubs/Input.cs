@@ -90,8 +90,7 @@ namespace UnityEngine.InputSystem
     public class InputActionMap
     {
         internal readonly List<InputAction> actions = new List<InputAction>();
-        public string name { get; }
-        public InputActionMap(string name = null) { this.name = name; }
+        public InputActionMap(string name = null) { }
         public void Enable() { foreach (InputAction a in actions) a.Enable(); }
         public void Disable() { foreach (InputAction a in actions) a.Disable(); }
         public InputAction FindAction(string actionName) => actions.FirstOrDefault(a => a.name == actionName);
