@@ -4,7 +4,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using StandIn;
 using TMPro;
 using UnityEngine;
@@ -294,8 +293,7 @@ public static class Scenes
             "playerSpriteGravity", WhiteSprite("GravityShip"), "playerSpriteZipZap", WhiteSprite("ZipZapShip"),
             "trailMatJumpDash", TrailMaterial("JumpDash"), "trailMatGravity", TrailMaterial("Gravity"), "trailMatZipZap", TrailMaterial("ZipZap"));
         // The background layers keep the script's layout, each given a blank sprite.
-        foreach (VFXManager.BackgroundLayer layer in (VFXManager.BackgroundLayer[])typeof(VFXManager)
-            .GetField("layers", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(vfx.GetComponent<VFXManager>()))
+        foreach (VFXManager.BackgroundLayer layer in Host.Get<VFXManager.BackgroundLayer[]>(vfx.GetComponent<VFXManager>(), "layers"))
             layer.sprites = new[] { WhiteSprite(layer.name) };
     }
 

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using StandIn;
 using UnityEngine;
 using UnityEngine.Audio;
@@ -54,7 +53,7 @@ public abstract class Play : IDisposable
     protected static float Mixer(string name)
     {
         AudioDynamicLevel music = UnityEngine.Object.FindFirstObjectByType<AudioDynamicLevel>();
-        AudioMixer mixer = music != null ? Get<AudioMixer>(music, "musicMixer") : Get<AudioMixer>(UnityEngine.Object.FindFirstObjectByType<SettingsManager>(), "audioMixer");
+        AudioMixer mixer = music != null ? Host.Get<AudioMixer>(music, "musicMixer") : Host.Get<AudioMixer>(UnityEngine.Object.FindFirstObjectByType<SettingsManager>(), "audioMixer");
         mixer.GetFloat(name, out float value);
         return value;
     }
@@ -63,17 +62,6 @@ public abstract class Play : IDisposable
     protected static T Find<T>(string name)
         => UnityEngine.Object.FindObjectsByType<Transform>(FindObjectsInactive.Include, FindObjectsSortMode.None)
             .First(t => t.name == name).GetComponent<T>();
-
-    /// <summary>A private field's value, for state that the scripts keep to themselves.</summary>
-    protected static T Get<T>(object target, string field)
-    {
-        for (Type t = target.GetType(); t != null; t = t.BaseType)
-        {
-            FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
-            if (f != null) return (T)f.GetValue(target);
-        }
-        throw new MissingFieldException(target.GetType().Name, field);
-    }
 
     /// <summary>Runs frames until the condition holds, at most the given game seconds.</summary>
     protected static bool RunUntil(Func<bool> condition, float seconds = 10f)

@@ -139,7 +139,7 @@ public class RunTests : Play
     {
         Host.Load("LevelGen");
         LevelGenManager levelGen = Object.FindFirstObjectByType<LevelGenManager>();
-        List<LevelGenTile> tiles = Get<List<LevelGenTile>>(levelGen, "tilePrefabs");
+        List<LevelGenTile> tiles = Host.Get<List<LevelGenTile>>(levelGen, "tilePrefabs");
         Host.Set(levelGen, "tileTestingMode", true);
         Host.Set(levelGen, "scriptedTestTiles", scripted.Select(i => tiles[i]).ToList());
         Host.Frame();
@@ -152,7 +152,7 @@ public class RunTests : Play
         LevelGenManager levelGen = TileTesting(0);
         // A template whose connector is off its origin: each tile must be moved to put it on the socket.
         const float offset = 2f, spacing = Scenes.TileLength - offset;
-        Get<List<LevelGenTile>>(levelGen, "tilePrefabs")[0].prefab.transform.Find("Connector").localPosition = new Vector3(offset, 0, 0);
+        Host.Get<List<LevelGenTile>>(levelGen, "tilePrefabs")[0].prefab.transform.Find("Connector").localPosition = new Vector3(offset, 0, 0);
 
         Assert.True(RunUntil(() => Object.FindFirstObjectByType<LevelGenSpawnConnector>() != null, 2f));
         Assert.True(Player.transform.position.x > 0f);
@@ -189,7 +189,7 @@ public class RunTests : Play
         Assert.Equal(3, levelGen.getDifficulty());
 
         levelGen.SpawnNextTile(Find<LevelGenSocket>("StartEndSocket"));
-        List<LevelGenTile> pool = Get<List<LevelGenTile>>(levelGen, "currentSpawnPool");
+        List<LevelGenTile> pool = Host.Get<List<LevelGenTile>>(levelGen, "currentSpawnPool");
         Assert.Single(pool);
         Assert.All(pool, t => Assert.InRange(t.difficulty, 2, 3));
     }

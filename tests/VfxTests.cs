@@ -23,7 +23,7 @@ public class VfxTests : Play
         Assert.InRange(actual.b, expected.b - tolerance, expected.b + tolerance);
     }
 
-    private static VFXManager.Palette Palette(string field) => Get<VFXManager.Palette>(Vfx, field);
+    private static VFXManager.Palette Palette(string field) => Host.Get<VFXManager.Palette>(Vfx, field);
 
     private static ParticleSystem[] Systems(Transform parent, string name)
         => parent.GetComponentsInChildren<ParticleSystem>(true).Where(p => p.name == name).ToArray();
@@ -41,7 +41,7 @@ public class VfxTests : Play
     {
         LevelGenManager levelGen = Object.FindFirstObjectByType<LevelGenManager>();
         levelGen.enabled = false;
-        LevelGenTile tile = Get<List<LevelGenTile>>(levelGen, "tilePrefabs").First(t => t.prefab.name == name);
+        LevelGenTile tile = Host.Get<List<LevelGenTile>>(levelGen, "tilePrefabs").First(t => t.prefab.name == name);
         return Find<LevelGenSocket>("StartEndSocket").SpawnTile(tile)[0].transform.parent;
     }
 
@@ -61,7 +61,7 @@ public class VfxTests : Play
 
         Player.PlayerDied();
         Host.Run(2f);
-        AssertNear(Get<Color>(Vfx, "deathBackground"), Cam.backgroundColor);
+        AssertNear(Host.Get<Color>(Vfx, "deathBackground"), Cam.backgroundColor);
     }
 
     [Fact]
@@ -81,7 +81,7 @@ public class VfxTests : Play
         Load("LevelGen");
         Host.Frame();
         Transform background = Find<Transform>("VFX_Background");
-        int nodes = Get<VFXManager.BackgroundLayer[]>(Vfx, "layers").Sum(l => l.count);
+        int nodes = Host.Get<VFXManager.BackgroundLayer[]>(Vfx, "layers").Sum(l => l.count);
         Assert.Equal(nodes + 1, background.childCount);
 
         Transform[] debris = Enumerable.Range(0, background.childCount).Select(background.GetChild).Where(t => t.name == "Debris").ToArray();
@@ -325,7 +325,7 @@ public class VfxTests : Play
         Vfx.NotifyObstacleHit(Vector3.zero);
         Vfx.NotifyRestart();
         Assert.Equal(1f, Time.timeScale);
-        Assert.Equal(0f, Get<float>(Vfx, "trauma"));
+        Assert.Equal(0f, Host.Get<float>(Vfx, "trauma"));
         Host.Frame();
         Assert.True(Block(tile.Find("DangerObject").gameObject).GetFloat("_RevealAlpha") < 0.1f);
         Host.Run(0.2f);
@@ -342,7 +342,7 @@ public class VfxTests : Play
         pickups[2].gameObject.SetActive(false);
         RectTransform counter = Find<RectTransform>("Pickups");
         Vector3 baseScale = counter.localScale;
-        AudioSource clack = Get<AudioSource>(Vfx, "collectAudioSource");
+        AudioSource clack = Host.Get<AudioSource>(Vfx, "collectAudioSource");
 
         Player.transform.position = new Vector3(24, 0.5f, 0);
         Assert.True(RunUntil(() => !pickups[0].GetComponent<SpriteRenderer>().enabled, 1f));
