@@ -178,8 +178,11 @@ public static class Scenes
         go.AddComponent<TrailRenderer>();
         var sprite = go.AddComponent<SpriteRenderer>();
         sprite.sprite = WhiteSprite("Ship");
+        // The death burst waits for a death: Play On Awake is off.
+        ParticleSystem deathParticles = Obj("DeathParticles", go.transform).AddComponent<ParticleSystem>();
+        deathParticles.main.playOnAwake = false;
         PlayerMovement player = Add<PlayerMovement>(go, "playerSprite", sprite, "deathExplosionSFX", Sound(go),
-            "deathParticles", Obj("DeathParticles", go.transform).AddComponent<ParticleSystem>());
+            "deathParticles", deathParticles);
         player.isTutorial = tutorial;
         player.groundLayer = 1 << GroundLayer;
         player.jumppadLayer = 1 << JumpPadLayer;

@@ -38,7 +38,7 @@ public class CollectibleScript : MonoBehaviour
             // Only the sprite is hidden. The object and its collider stay, so the collected flag
             // stops a second count.
             sprite.enabled = false;
+            collected = true;
         }
-        collected = true;
     }
 }

@@ -51,6 +51,7 @@ public class GameManager : MonoBehaviour
             // Only the extra component's object goes; the first instance stays the one reached
             // through instance.
             Destroy(gameObject);
+            return;
         }
 
         if (player == null)

@@ -13,7 +13,8 @@ public class LevelGenSocket: MonoBehaviour
     private GameObject spawnedTile;
     //connnected sockets on the same tile
     [SerializeField] public List<LevelGenSocket> DebugLinkedSockets;
-    private List<LevelGenSocket> linkedSockets;
+    // Made here, so a connector whose Start runs first can already hand its sockets over.
+    private List<LevelGenSocket> linkedSockets = new List<LevelGenSocket>();
     //all sockets on the prefab behind this socket
     [SerializeField] public List<LevelGenSocket> prefabSockets;
 
@@ -23,7 +24,6 @@ public class LevelGenSocket: MonoBehaviour
     void Start()
     {
         levelGenManager = LevelGenManager.instance;
-        linkedSockets = new List<LevelGenSocket>();
         // Copied, so sockets received from the connector are added to this list and not to the
         // serialized one.
         linkedSockets.AddRange(DebugLinkedSockets);
@@ -31,7 +31,7 @@ public class LevelGenSocket: MonoBehaviour
         if (DebugMeasureToGround)
         {
             const float maxDistance = 100f;
-            RaycastHit2D hit = Physics2D.Raycast(transform.position, Vector2.down * maxDistance);
+            RaycastHit2D hit = Physics2D.Raycast(transform.position, Vector2.down, maxDistance);
             
             Debug.Log("Hit distance: " + hit.distance.ToString());
         }

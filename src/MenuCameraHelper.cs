@@ -66,9 +66,9 @@ public class MenuCameraHelper : MonoBehaviour
         float elapsed = 0f;
         var endPosObject = camTargetPos[(int)newCamPos];
         
-        // Positions are Vector2, so the camera's z ends up at 0 once it is written back.
-        Vector2 startPos = Camera.transform.position;
-        Vector2 endPos = (Vector2)endPosObject.transform.position;
+        // The target gives x and y; the camera keeps its own depth in front of the scene.
+        Vector3 startPos = Camera.transform.position;
+        Vector3 endPos = new Vector3(endPosObject.transform.position.x, endPosObject.transform.position.y, startPos.z);
 
         float startSize = Camera.orthographicSize;
         float endSize = endPosObject.camSize;
@@ -83,7 +83,7 @@ public class MenuCameraHelper : MonoBehaviour
             elapsed += Time.deltaTime;
             // elapsed / duration can pass 1 on the last frame, and Lerp clamps it. A duration of 0
             // skips the loop.
-            Camera.transform.position = Vector2.Lerp(startPos, endPos, elapsed / duration);
+            Camera.transform.position = Vector3.Lerp(startPos, endPos, elapsed / duration);
             Camera.orthographicSize = Mathf.Lerp(startSize, endSize, elapsed / duration);
             yield return null;
         }

@@ -73,6 +73,7 @@ public class PlayerMovement : MonoBehaviour
 
 	private Rigidbody2D rb;
 	private bool flapHeld;
+	private bool inputSubscribed;
 
 	private Coroutine _dashCoroutine;
 	private Coroutine _dashUnlockCoroutine;
@@ -94,8 +95,10 @@ public class PlayerMovement : MonoBehaviour
 	{
 		inputActions.Player_InGame.Enable();
 
-		if (playerControlled)
+		// The handlers stay on the actions, which OnDisable switches off, so they are added once.
+		if (playerControlled && !inputSubscribed)
 		{
+			inputSubscribed = true;
 			// flapHeld toggles on every press, so in Gravity and ZipZap one button flips direction
 			// without needing to be held.
 			inputActions.Player_InGame.OneBtn.performed += ctx =>
@@ -576,6 +579,7 @@ public class PlayerMovement : MonoBehaviour
 		if (_scriptedCoroutine != null)
 		{
 			StopCoroutine(_scriptedCoroutine);
+			_scriptedCoroutine = null;
 		}
 
 		// Infinite trail time before disabling keeps the existing trail from being trimmed while
@@ -626,6 +630,7 @@ public class PlayerMovement : MonoBehaviour
 		if (_scriptedCoroutine != null)
 		{
 			StopCoroutine(_scriptedCoroutine);
+			_scriptedCoroutine = null;
 			// Only restores state while a timer is pending; after it finishes on its own, this
 			// does nothing.
 			updateState(overrideState ? overrideStateType : preScriptedState);

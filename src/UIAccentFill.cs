@@ -36,6 +36,8 @@ public class UIAccentFill : MonoBehaviour, IPointerEnterHandler, IPointerExitHan
         Refresh();                   // rolling lists: enable while highlighted
     }
 
+    void OnDestroy() { if (mat != null) Destroy(mat); }   // the per-instance copy goes with it
+
     public void OnPointerEnter(PointerEventData e) { hovered = true;  Refresh(); }
     public void OnPointerExit (PointerEventData e) { hovered = false; Refresh(); }
     public void OnSelect      (BaseEventData     e) { selected = true;  Refresh(); }

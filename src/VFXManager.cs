@@ -522,8 +522,8 @@ public class VFXManager : MonoBehaviour {
 				RandomizeNode(node, layer);
 			}
 			node.tr.position = new Vector3(camPos.x + node.offsetX, camPos.y + node.offsetY, 0f);
-			// Non-twinkling layers keep the colour set when the node was randomized or retinted;
-			// only twinkling layers are recoloured every frame.
+			// Every layer follows the eased accent and background each frame; twinkling layers also
+			// pulse and blink.
 			if(layer.twinkle > 0f) {
 				Color c = LayerTint(layer);
 				// Slow brightness pulse.
@@ -543,6 +543,8 @@ public class VFXManager : MonoBehaviour {
 				c.g *= shade;
 				c.b *= shade;
 				node.sr.color = c;
+			} else {
+				ApplyNodeColor(node, layer);
 			}
 		}
 
@@ -1829,6 +1831,8 @@ public class VFXManager : MonoBehaviour {
 		}
 		// Clearing hasLastPlayer stops the respawn teleport from being read as a huge velocity.
 		hasLastPlayer = false;
+		// A restart starts alive, so the engines relight below; a player still dead is a new edge.
+		isDead = false;
 		wasDead = false;
 		spawnPlayed = false;
 		spriteShown = false;

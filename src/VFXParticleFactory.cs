@@ -64,6 +64,9 @@ public static class VFXParticleFactory
         var ps = go.AddComponent<ParticleSystem>();
         var main = ps.main;
         main.playOnAwake = false;
+        // A system added in play mode starts at once; stopped and cleared, it waits for Play and
+        // takes the durations set below.
+        ps.Stop(true, ParticleSystemStopBehavior.StopEmittingAndClear);
         // World space leaves already emitted particles where they were born as the parent moves.
         // This is what makes the engine effect read as a trail behind the vehicle.
         main.simulationSpace = ParticleSystemSimulationSpace.World;

@@ -99,9 +99,9 @@ namespace UnityEngine
 
         private static void Arrive(Component c)
         {
-            if (!(c is MonoBehaviour b)) return;
-            if (deferDepth > 0) deferred.Add(b);
-            else if (b.gameObject.activeInHierarchy) Wake(b);
+            if (deferDepth > 0 && (c is MonoBehaviour || c is ParticleSystem)) deferred.Add(c);
+            else if (c is ParticleSystem ps) ps.PlayOnAwake();
+            else if (c is MonoBehaviour b && b.gameObject.activeInHierarchy) Wake(b);
         }
 
         private static void Wake(MonoBehaviour b)
@@ -186,9 +186,10 @@ namespace UnityEngine
                 {
                     Component[] list = deferred.ToArray();
                     deferred.Clear();
-                    foreach (MonoBehaviour b in list.Cast<MonoBehaviour>())
+                    foreach (Component c in list)
                     {
-                        if (!b.destroyed && !b.awakened && b.gameObject.activeInHierarchy) Wake(b);
+                        if (c is ParticleSystem ps) ps.PlayOnAwake();
+                        else if (c is MonoBehaviour b && !b.destroyed && !b.awakened && b.gameObject.activeInHierarchy) Wake(b);
                     }
                 }
             }

@@ -199,6 +199,7 @@ namespace UnityEngine
     public enum ParticleSystemRenderMode { Billboard, Stretch }
     public enum ParticleSystemNoiseQuality { Medium }
     public enum ParticleSystemTrailMode { PerParticle }
+    public enum ParticleSystemStopBehavior { StopEmittingAndClear, StopEmitting }
 
     public sealed class ParticleSystemRenderer : Renderer
     {
@@ -352,7 +353,18 @@ namespace UnityEngine
             }
         }
 
-        public void Stop(bool withChildren = true) { foreach (ParticleSystem ps in Family(withChildren)) ps.isPlaying = false; }
+        public void Stop(bool withChildren = true, ParticleSystemStopBehavior stopBehavior = ParticleSystemStopBehavior.StopEmitting)
+        {
+            foreach (ParticleSystem ps in Family(withChildren)) ps.isPlaying = false;
+            if (stopBehavior == ParticleSystemStopBehavior.StopEmittingAndClear) Clear(withChildren);
+        }
+
+        /// <summary>As the engine does when the system is added or its scene loads.</summary>
+        internal void PlayOnAwake()
+        {
+            if (main.playOnAwake && gameObject.activeInHierarchy) Play(false);
+        }
+
         public void Clear(bool withChildren = true) { foreach (ParticleSystem ps in Family(withChildren)) ps.ages.Clear(); }
 
         public void Emit(int count)

@@ -66,7 +66,7 @@ public class MenuTests : Play
         Host.Run(1.5f);
         Assert.InRange(Cam.transform.position.x, 10f, 30f);
         Host.Run(0.6f);
-        Assert.Equal(new Vector3(40, 0, 0), Cam.transform.position);
+        Assert.Equal(new Vector3(40, 0, -10), Cam.transform.position);
         Assert.Equal(8f, Cam.orthographicSize);
     }
 
@@ -79,7 +79,7 @@ public class MenuTests : Play
         Host.Run(0.2f);
         helper.SwitchCamToSettings(true);
         Host.Run(3f);
-        Assert.Equal(new Vector3(20, 0, 0), Cam.transform.position);
+        Assert.Equal(new Vector3(20, 0, -10), Cam.transform.position);
         Assert.Equal(4f, Cam.orthographicSize);
     }
 
@@ -89,11 +89,11 @@ public class MenuTests : Play
         Load("Main Menu");
         Click("SettingsButton");
         Host.Run(2.1f);
-        Assert.Equal(new Vector3(20, 0, 0), Cam.transform.position);
+        Assert.Equal(new Vector3(20, 0, -10), Cam.transform.position);
         Show("Settings");
         Click("SettingsBackButton");
         Host.Run(2.1f);
-        Assert.Equal(Vector3.zero, Cam.transform.position);
+        Assert.Equal(new Vector3(0, 0, -10), Cam.transform.position);
 
         Find<Toggle>("SettingsTab").isOn = false;
         Host.Run(0.2f);
@@ -102,7 +102,7 @@ public class MenuTests : Play
         Click("SettingsButton");
         Click("CreditsBackButton");
         Host.Run(2.1f);
-        Assert.Equal(Vector3.zero, Cam.transform.position);
+        Assert.Equal(new Vector3(0, 0, -10), Cam.transform.position);
 
         Click("WebsiteButton");
         Click("DiscordButton");

@@ -51,6 +51,9 @@ public class PlayerTests : Play
         Host.Run(0.1f);
         float sign = System.Math.Sign(Body.gravityScale);
         Assert.Equal(8f, Body.linearVelocityX);
+        // Switched off and on again, the button still acts once a press.
+        Player.enabled = false;
+        Player.enabled = true;
 
         Press();
         Host.Run(0.05f);
@@ -126,7 +129,12 @@ public class PlayerTests : Play
     [Fact]
     public void APickupCountsOnceHoweverOftenItIsEntered()
     {
-        Arena(a => Scenes.Pickup(a, 3, 0.5f));
+        Arena(a =>
+        {
+            Scenes.Pickup(a, 3, 0.5f);
+            // Another body in the pickup before the player neither counts nor uses it up.
+            Scenes.Box("Drone", a, 3, 0.5f, 0.5f, 0.5f, 0, true).AddComponent<Rigidbody2D>().gravityScale = 0f;
+        });
         Assert.True(RunUntil(() => GameManager.instance.getCollectibleCount() == 1, 2f));
         Assert.True(Find<AudioSource>("Pickup").isPlaying);
         Host.Run(0.3f);

@@ -152,7 +152,10 @@ public class RunTests : Play
         LevelGenManager levelGen = TileTesting(0);
         // A template whose connector is off its origin: each tile must be moved to put it on the socket.
         const float offset = 2f, spacing = Scenes.TileLength - offset;
-        Host.Get<List<LevelGenTile>>(levelGen, "tilePrefabs")[0].prefab.transform.Find("Connector").localPosition = new Vector3(offset, 0, 0);
+        Transform template = Host.Get<List<LevelGenTile>>(levelGen, "tilePrefabs")[0].prefab.transform;
+        template.Find("Connector").localPosition = new Vector3(offset, 0, 0);
+        // Its socket after its connector, so the connector's Start runs first and still links it.
+        template.Find("Socket").SetAsLastSibling();
 
         Assert.True(RunUntil(() => Object.FindFirstObjectByType<LevelGenSpawnConnector>() != null, 2f));
         Assert.True(Player.transform.position.x > 0f);
@@ -164,6 +167,7 @@ public class RunTests : Play
         LevelGenSocket[] sockets = Object.FindObjectsByType<LevelGenSocket>(FindObjectsSortMode.None);
         Assert.Equal(3, connectors.Length);
         Assert.All(connectors, c => Assert.Contains(sockets, s => s.transform.parent != c.transform.parent && (Vector2)s.transform.position == c.getPos()));
+        Assert.All(connectors.SelectMany(c => c.getLevelSockets()), s => Assert.Contains(s, s.getLinkedSockets()));
         Assert.True(RunUntil(() => Player.transform.position.x > Scenes.TileLength + 2 * spacing + 1, 10f));
         Assert.True(first == null);
     }

@@ -133,6 +133,11 @@ public class VfxTests : Play
         Assert.All(engines, e => Assert.False(e.isPlaying));
         Host.Run(2f);
         Assert.All(spawns, s => Assert.False(s.isPlaying));
+
+        Vfx.NotifyRestart();
+        Player.updateState(EPlayerMovementState.Gravity);
+        Host.Frame();
+        Assert.Equal(new[] { false, true, false }, engines.Select(e => e.isPlaying));
     }
 
     [Fact]
@@ -310,8 +315,9 @@ public class VfxTests : Play
     {
         Load("LevelGen");
         Host.Run(0.5f);
-        Vfx.NotifyObstacleHit(new Vector3(3, 2, 0));
         ParticleSystem impact = Systems(Vfx.transform, "Impact")[0];
+        Assert.False(impact.isPlaying);
+        Vfx.NotifyObstacleHit(new Vector3(3, 2, 0));
         Assert.True(impact.isPlaying);
         Assert.Equal(new Vector3(3, 2, 0), impact.transform.position);
         Assert.Equal(0.05f, Time.timeScale);
