@@ -109,7 +109,7 @@ public class GameManager : MonoBehaviour
     private void Update()
     {
         //code to update score
-        float distChanged = (Vector2.Distance(new Vector2(player.transform.position.x, player.transform.position.y), prevPlayerPos));
+        float distChanged = Vector2.Distance(new Vector2(player.transform.position.x, player.transform.position.y), prevPlayerPos);
         // Counts path length in any direction, so moving back also adds score. The first frame
         // also counts the distance from the origin, since prevPlayerPos starts at zero.
         rawScore += distChanged;

@@ -59,7 +59,6 @@ public class IngamePauseMenu : MonoBehaviour
 
     IEnumerator DeactivateAfterAnim()
     { 
-        float totalTime = foregroundAnim.GetCurrentAnimatorStateInfo(0).length;
         // A fixed two real seconds, so the wait also runs when timeScale is changed.
         yield return new WaitForSecondsRealtime(2f);
         toggleObject.SetActive(false);

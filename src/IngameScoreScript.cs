@@ -31,7 +31,7 @@ public class IngameScoreScript : MonoBehaviour
     {
         scoreText.text = gameManager.getScores()[0].ToString() + "\n" + gameManager.getScores()[1].ToString();
         // Uses the overall collectible count, not the count for this run.
-        collectiblesText.text = (gameManager.getCollectibleCount()).ToString()+"";
+        collectiblesText.text = gameManager.getCollectibleCount().ToString();
     }
     
 

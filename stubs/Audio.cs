@@ -78,7 +78,6 @@ namespace UnityEngine
     public struct AnimatorStateInfo
     {
         internal string state;
-        public float length { get; internal set; }
         public bool IsName(string name) => state == name || state == "Base Layer." + name || "Base Layer." + state == name;
     }
 
@@ -86,14 +85,13 @@ namespace UnityEngine
     {
         private string state = "";
 
-        /// <summary>Each state lasts one second, as there are no clips.</summary>
         public void Play(string stateName, int layer = -1, float normalizedTime = 0f)
         {
             state = stateName;
         }
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
-            => new AnimatorStateInfo { state = state, length = 1f };
+            => new AnimatorStateInfo { state = state };
     }
 }
 
