@@ -561,13 +561,13 @@ public class PlayerMovement : MonoBehaviour
 		if (currentState == EPlayerMovementState.Dead)
 			return;
 
-		EPlayerMovementState lastState = currentState;
+		EPlayerMovementState stateBeforeDeath = currentState;
 		// Set to Dead then restored in the tutorial so PlayerSwitchStateEvent still fires for the
 		// death while play continues.
 		updateState(EPlayerMovementState.Dead);
 		if (isTutorial)
         {
-			updateState(lastState);
+			updateState(stateBeforeDeath);
 			return;
         }
 
